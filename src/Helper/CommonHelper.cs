@@ -11,7 +11,6 @@
  * static imageExtends list.
  */
 using ExcelDataReader;
-using QrCodes.Rendering.ImageSharpRenderer;
 using Vellevia.SharePrint.Services.Draw;
 using Vellevia.SharePrint.Services.Model;
 using Vellevia.SharePrint.Services.UsbDev;
@@ -19,7 +18,6 @@ using Vellevia.SharePrint.ShareModules;
 using Vellevia.SharePrint.ShareModules.Helpers;
 using Vellevia.SharePrint.ShareModules.Memory;
 using Vellevia.SharePrint.ShareModules.Model;
-using Vellevia.SharePrint.ShareModules.Utils;
 using SixLabors.Fonts;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Drawing.Processing;

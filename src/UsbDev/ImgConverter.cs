@@ -51,7 +51,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 // unchanged.
                 img.Mutate(x => x.Rotate(180));
                 img.Mutate(ctx => ctx.Flip(FlipMode.Vertical));
-                _szBmp = img.Size;
+                _szBmp = img.Size();
                 int bmpWidth = img.Width;
                 int bmpHeight = img.Height;
                 // Rgba32 stores four bytes per pixel, so a 384-pixel row takes 1536 bytes.
@@ -67,7 +67,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 img.Mutate(x => x.Rotate(90f));
                 img.Mutate(x => x.Rotate(180));
                 img.Mutate(ctx => ctx.Flip(FlipMode.Vertical));
-                _szBmp = img.Size;
+                _szBmp = img.Size();
                 int bmpWidth = img.Width;
                 int bmpHeight = img.Height;
                 _nStride = bmpWidth * 4;
@@ -81,7 +81,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 img.Mutate(x => x.Rotate(90f));
                 img.Mutate(x => x.Rotate(180));
                 img.Mutate(ctx => ctx.Flip(FlipMode.Vertical));
-                _szBmp = img.Size;
+                _szBmp = img.Size();
                 int bmpWidth = img.Width;
                 int bmpHeight = img.Height;
                 _nStride = bmpWidth * 4;
@@ -94,7 +94,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 // Same left-right mirror as the first branch, so the size is kept.
                 img.Mutate(x => x.Rotate(180));
                 img.Mutate(ctx => ctx.Flip(FlipMode.Vertical));
-                _szBmp = img.Size;
+                _szBmp = img.Size();
                 int bmpWidth = img.Width;
                 int bmpHeight = img.Height;
                 _nStride = bmpWidth * 4;
@@ -107,7 +107,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 img.Mutate(x => x.Rotate(90f));
                 img.Mutate(x => x.Rotate(180));
                 img.Mutate(ctx => ctx.Flip(FlipMode.Vertical));
-                _szBmp = img.Size;
+                _szBmp = img.Size();
                 int bmpWidth = img.Width;
                 int bmpHeight = img.Height;
                 _nStride = bmpWidth * 4;
@@ -120,7 +120,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 img.Mutate(x => x.Rotate(90f));
                 img.Mutate(x => x.Rotate(180));
                 img.Mutate(ctx => ctx.Flip(FlipMode.Vertical));
-                _szBmp = img.Size;
+                _szBmp = img.Size();
                 int bmpWidth = img.Width;
                 int bmpHeight = img.Height;
                 _nStride = bmpWidth * 4;

@@ -3,17 +3,12 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using Vellevia.SharePrint.Labeling.Num;
-using Vellevia.SharePrint.Labeling.Result;
-using Vellevia.SharePrint.Services.Drawing;
 using Vellevia.SharePrint.Services.Helper;
 using Vellevia.SharePrint.Services.Model;
-using Vellevia.SharePrint.Services.Generator;
 using System.Drawing.Imaging;
 using Vellevia.SharePrint.ShareModules.Helpers;
 using Vellevia.SharePrint.ShareModules.Model;
 using Vellevia.SharePrint.Services.Model.CustomModel;
-using Vellevia.SharePrint.Services.Model.JsonElement;
 using System.Drawing.Printing;
 
 namespace Vellevia.SharePrint.Services.Util

@@ -14,7 +14,6 @@ using Vellevia.SharePrint.Services.Helper;
 using Vellevia.SharePrint.Services.Model;
 using Vellevia.SharePrint.Services.UsbDev;
 using Vellevia.SharePrint.ShareModules.Helpers;
-using Vellevia.SharePrint.Services.UsbDev.Model;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
 using SixLabors.ImageSharp.Processing;
