@@ -1,0 +1,175 @@
+using System.Net;
+using Newtonsoft.Json;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.PixelFormats;
+using SixLabors.ImageSharp.Processing;
+using Vellevia.SharePrint.ShareModules.Memory;
+using Xunit;
+
+namespace Vellevia.SharePrint.Services.Tests
+{
+    /// <summary>
+    /// Print jobs on the stand-in USB printers (LP, TP2000, MP5056), their result, stop and settings.
+    /// </summary>
+    [Collection("service")]
+    public class UsbPrintTests
+    {
+        private readonly ServiceFixture _fixture;
+
+        public UsbPrintTests(ServiceFixture fixture) => _fixture = fixture;
+
+        private static object LpJob(int repeat, object printSet = null) => new
+        {
+            DevicePath = Client.LP,
+            UserId = "user-1",
+            PrintSet = printSet,
+            PrintPages = new object[]
+            {
+                new { Width = 40, Repeat = repeat, DrawObjects = new object[]
+                {
+                    new { Format = "TEXT", Content = "LP标签 Hello", X = 1, Y = 1, Width = 38, Height = 6, FontSize = "4", FontName = "宋体" },
+                    new { Format = "CODE_128", Content = "ABC-12345", X = 1, Y = 9, Width = 38, Height = 10, FontSize = "2" }
+                } },
+                new { Width = 40, DrawObjects = new object[]
+                {
+                    new { Format = "QRCODE", Content = "https://example.com/label", X = 10, Y = 1, Width = 18, Height = 18 }
+                } }
+            }
+        };
+
+        private static readonly object LpSet = new { DPI = 8, PrintHeightdot = 160, Copy = 1 };
+
+        [Fact]
+        public async Task LpJobPrintsEachPageAndReportsCompletion()
+        {
+            using var client = new Client(_fixture, Client.LP);
+            await client.Send("DoPrint", LpJob(2, LpSet));
+
+            var result = await client.WaitResult(Client.LP, "打印已完成");
+            Assert.Equal("user-1", result.Value<string>("UserId"));
+            string[] pages = client.PageFiles();
+            Assert.Equal(3, pages.Length);
+            using var first = Pictures.Load(pages[0]);
+            using var copy = Pictures.Load(pages[1]);
+            using var qr = Pictures.Load(pages[2]);
+            Assert.Equal((320, 160), (first.Width, first.Height));
+            Assert.True(Pictures.Dark(first, 8, 8, 300, 48) > 500, "the text is printed");
+            Assert.Equal("ABC-12345", Pictures.Decode(first.Clone(x => x.Crop(new Rectangle(0, 64, 320, 96)))));
+            Assert.Equal(Pictures.Dark(first, 0, 0, 320, 160), Pictures.Dark(copy, 0, 0, 320, 160));
+            Assert.Equal("https://example.com/label", Pictures.Decode(qr));
+        }
+
+        [Fact]
+        public async Task StopPrintEndsALongJob()
+        {
+            using var client = new Client(_fixture, Client.LP);
+            await client.Send("DoPrint", LpJob(20, LpSet));
+            await client.WaitPages(1);
+
+            await client.Send("StopPrint", new { DevicePath = Client.LP });
+
+            var result = await client.WaitResult(Client.LP, "打印被终止！");
+            Assert.Equal("打印被终止！", result.Value<string>("PrintDes"));
+            Assert.InRange(client.PageFiles().Length, 1, 20);
+        }
+
+        [Fact]
+        public async Task BadJobsPrintNothingAndTheServiceGoesOn()
+        {
+            using var client = new Client(_fixture);
+            await client.Send("{\"Action\":\"DoPrint\",\"Content\":\"{not json\"}");
+            await client.Send("DoPrint", LpJob(1, LpSet));
+            await Task.Delay(6000);
+
+            Assert.Empty(client.PageFiles());
+            Assert.Equal(-1, (await client.Ask("GetDevicePaths")).Value<int>("ResultCode"));
+        }
+
+        [Fact]
+        public async Task SavedSettingsAreUsedByAJobWithoutPrintSet()
+        {
+            using var client = new Client(_fixture, Client.LP);
+            string notIni = Path.Combine(ShareMemery.ProgramDataPath, "LP.txt");
+            var settings = JsonConvert.SerializeObject(new { DPI = 8, PrintHeightdot = 160, Copy = 2 });
+            try
+            {
+                await client.Send("SaveConfig", new { ConfigFilePath = notIni, SDKPrintSet = settings });
+                await client.Send("SaveConfig", new { ConfigFilePath = ShareMemery.ConfigFilePath_LP, SDKPrintSet = settings });
+                await client.Send("DoPrint", new
+                {
+                    DevicePath = Client.LP,
+                    PrintPages = new[] { new { Width = 30, DrawObjects = new[] { new { Format = "TEXT", Content = "INI", X = 1, Y = 1, Width = 20, Height = 8, FontSize = "5" } } } }
+                });
+
+                await client.WaitResult(Client.LP, "打印已完成");
+                Assert.False(File.Exists(notIni));
+                string[] pages = client.PageFiles();
+                Assert.Equal(2, pages.Length);
+                using var page = Pictures.Load(pages[0]);
+                Assert.Equal(240, page.Width);
+            }
+            finally
+            {
+                File.Delete(ShareMemery.ConfigFilePath_LP);
+            }
+        }
+
+        [Fact]
+        public async Task Tp2000AndMp5056JobsPrintTheirLabels()
+        {
+            using var client = new Client(_fixture, Client.TP2000, Client.MP50);
+            await client.Send("DoPrint", new
+            {
+                DevicePath = Client.TP2000,
+                PrintSet = new { DPI = 11.8, MaterialWidthmm = 50, MaterialHeightmm = 30, MaxDotValue = 672 },
+                PrintPages = new[] { new { DrawObjects = new[] { new { Format = "QRCODE", Content = "TP2000 label", X = 15, Y = 5, Width = 20, Height = 20 } } } }
+            });
+            await client.Send("DoPrint", new
+            {
+                DevicePath = Client.MP50,
+                PrintSet = new { Width = 40, Height = 30, Direction = 0 },
+                PrintPages = new[] { new { DrawObjects = new[] { new { Format = "QRCODE", Content = "MP5056 label", X = 10, Y = 5, Width = 20, Height = 20 } } } }
+            });
+
+            string[] pages = await client.WaitPages(2);
+            Assert.Equal(2, pages.Length);
+            using var mp = Pictures.Load(pages.Single(p => p.Contains("mp01")));
+            using var tp = Pictures.Load(pages.Single(p => p.Contains("tp01")));
+            Assert.Equal((354, 672), (tp.Width, tp.Height));
+            Assert.Equal("TP2000 label", Pictures.Decode(tp));
+            Assert.Equal((320, 384), (mp.Width, mp.Height));
+            Assert.Equal("MP5056 label", Pictures.Decode(mp));
+        }
+
+        [Fact]
+        public async Task ImageUrlLabelsPrintAtTheSizeTheClientSent()
+        {
+            using var listener = new HttpListener();
+            int port = Random.Shared.Next(20000, 60000);
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            _ = Task.Run(async () =>
+            {
+                using var image = new Image<Rgba32>(100, 100, new Rgba32(0, 0, 0, 255));
+                using var png = new MemoryStream();
+                image.SaveAsPng(png);
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    await context.Response.OutputStream.WriteAsync(png.ToArray());
+                    context.Response.Close();
+                }
+            });
+            using var client = new Client(_fixture, Client.MP50);
+
+            await client.Send(JsonConvert.SerializeObject(new[]
+            {
+                new { ImageUrl = $"http://127.0.0.1:{port}/label.png", imageWidth = 50, imageHeight = 30, Copies = 1 }
+            }));
+
+            using var page = Pictures.Load((await client.WaitPages(1)).Single());
+            Assert.Equal(400, page.Width);
+            Assert.True(Pictures.Dark(page, 80, 72, 240, 240) > 240 * 200, "the image fills the middle of the label");
+        }
+    }
+}
