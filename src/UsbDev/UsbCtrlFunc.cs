@@ -54,15 +54,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
         /// </summary>
         public static int VendorReq(nint hdev, byte wIndex, ushort wValue, byte[] bRead, int nTimeOut)
         {
-            byte[] pSetupPacket = new byte[8];
-            pSetupPacket[0] = 0xc0;
-            pSetupPacket[1] = 0x40;
-            pSetupPacket[2] = (byte)(wValue >> 8);
-            pSetupPacket[3] = (byte)wValue;
-            pSetupPacket[4] = wIndex;
-            pSetupPacket[5] = 0x00;
-            pSetupPacket[6] = 0x08;
-            pSetupPacket[7] = 0x00;
+            byte[] pSetupPacket = { 0xc0, 0x40, (byte)(wValue >> 8), (byte)wValue, wIndex, 0x00, 0x08, 0x00 };
             return UsbLib.ControlTransfer(hdev, pSetupPacket, bRead, nTimeOut);
         }
 
