@@ -59,18 +59,25 @@ namespace Vellevia.SharePrint.Services.Tests
             Assert.Equal("https://example.com/label", Pictures.Decode(qr));
         }
 
-        [Fact]
-        public async Task StopPrintEndsALongJob()
+        [Theory]
+        [InlineData(Client.LP)]
+        [InlineData(Client.MP50)]
+        public async Task StopPrintEndsALongJob(string path)
         {
-            using var client = new Client(_fixture, Client.LP);
-            await client.Send("DoPrint", LpJob(20, LpSet));
+            using var client = new Client(_fixture, path);
+            await client.Send("DoPrint", path == Client.LP ? LpJob(20, LpSet) : new
+            {
+                DevicePath = path,
+                PrintSet = new { Width = 40, Height = 30, Copy = 20 },
+                PrintPages = new[] { new { DrawObjects = new[] { new { Format = "TEXT", Content = "MP50", X = 1, Y = 1, Width = 30, Height = 8, FontSize = "4" } } } }
+            });
             await client.WaitPages(1);
 
-            await client.Send("StopPrint", new { DevicePath = Client.LP });
+            await client.Send("StopPrint", new { DevicePath = path });
 
-            var result = await client.WaitResult(Client.LP, "打印被终止！");
+            var result = await client.WaitResult(path, "打印被终止！");
             Assert.Equal("打印被终止！", result.Value<string>("PrintDes"));
-            Assert.InRange(client.PageFiles().Length, 1, 20);
+            Assert.InRange(client.PageFiles().Length, 1, 19);
         }
 
         [Fact]
@@ -132,6 +139,7 @@ namespace Vellevia.SharePrint.Services.Tests
             });
 
             string[] pages = await client.WaitPages(2);
+            Assert.Equal(2, (await client.WaitResult(Client.MP50, "打印已完成")).Value<int>("State"));
             Assert.Equal(2, pages.Length);
             using var mp = Pictures.Load(pages.Single(p => p.Contains("mp01")));
             using var tp = Pictures.Load(pages.Single(p => p.Contains("tp01")));
