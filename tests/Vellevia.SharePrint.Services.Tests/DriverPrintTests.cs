@@ -47,18 +47,18 @@ namespace Vellevia.SharePrint.Services.Tests
         public async Task LocalPrintMakesAPdfAndAnUnknownPrinterMakesNone()
         {
             using var client = new Client(_fixture);
-            int before = Pdfs().Length;
+            DateTime start = DateTime.UtcNow.AddSeconds(-1);
+            string[] Written() => Pdfs().Where(f => File.GetLastWriteTimeUtc(f) >= start).ToArray();
 
             await client.Send("LocalDoPrint", Job("NoSuchPrinter"));
             await client.Send("LocalDoPrint", Job("LabelPDF"));
-            for (int i = 0; i < 120 && Pdfs().Length == before; i++)
+            for (int i = 0; i < 120 && Written().Length == 0; i++)
             {
                 await Task.Delay(500);
             }
             await Task.Delay(3000);
 
-            Assert.Equal(before + 1, Pdfs().Length);
-            string pdf = Pdfs().OrderBy(File.GetLastWriteTimeUtc).Last();
+            string pdf = Assert.Single(Written());
             Assert.StartsWith("%PDF", File.ReadAllText(pdf).Substring(0, 4));
             Assert.Equal(0, (await client.Ask("GetLocalDeviceNames")).Value<int>("ResultCode"));
         }

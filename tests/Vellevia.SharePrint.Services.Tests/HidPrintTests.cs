@@ -67,7 +67,7 @@ namespace Vellevia.SharePrint.Services.Tests
         }
 
         [Fact]
-        public void CancelStopsAHidJobPartWay()
+        public async Task CancelStopsAHidJobPartWay()
         {
             var paramter = Job(1, new SDKPrintSet { Width = 40, Height = 30, DPI = 8, Copy = 10 });
             SDKPrintSet set = CommonHelper.GetPrintSetting(paramter, T50Pro);
@@ -77,7 +77,7 @@ namespace Vellevia.SharePrint.Services.Tests
             var job = Task.Run(() => crt.AddPrintTask(images, null, set, paramter));
             SpinWait.SpinUntil(() => Pages().Length > 0, 30000);
             crt._bCancelled = true;
-            job.Wait(30000);
+            await job.WaitAsync(TimeSpan.FromSeconds(30));
 
             Assert.Equal(DeviceState.Completed, crt.printResult.State);
             Assert.Equal("打印被终止！", crt.printResult.PrintDes);
