@@ -23,7 +23,6 @@ namespace CS_UsbDll
         private readonly List<byte[]> _columns = new List<byte[]>();
         private readonly Queue<byte[]> _replies = new Queue<byte[]>();
         private bool _printing;
-        private int _dots;
 
         private StandInPrinter(string path)
         {
@@ -160,7 +159,6 @@ namespace CS_UsbDll
             {
                 _columns.Clear();
             }
-            _dots = bytesPerColumn * 8;
             for (int c = 0; c < count; c++)
             {
                 _columns.Add(_chunk.Skip(14 + c * bytesPerColumn).Take(bytesPerColumn).ToArray());
@@ -186,10 +184,11 @@ namespace CS_UsbDll
             {
                 return;
             }
-            using var page = new Image<L8>(_columns.Count, _dots, new L8(255));
+            int dots = _columns[0].Length * 8;
+            using var page = new Image<L8>(_columns.Count, dots, new L8(255));
             for (int x = 0; x < _columns.Count; x++)
             {
-                for (int y = 0; y < _dots; y++)
+                for (int y = 0; y < dots; y++)
                 {
                     if ((_columns[x][y / 8] >> (y % 8) & 1) != 0)
                     {
