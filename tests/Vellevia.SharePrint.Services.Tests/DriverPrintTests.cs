@@ -1,10 +1,13 @@
-using Vellevia.SharePrint.ShareModules.Memory;
+using System.Diagnostics;
+using System.Net.WebSockets;
+using System.Text;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Vellevia.SharePrint.Services.Tests
 {
     /// <summary>
-    /// Printing through the OS printer driver: the CUPS queue LabelPDF (cups-pdf) that .ci/run adds.
+    /// Printing through the OS printer driver: the cups-pdf queues LabelPDF and "DT20 Label Printer" that .ci/run adds.
     /// </summary>
     [Collection("service")]
     public class DriverPrintTests
@@ -48,41 +51,87 @@ namespace Vellevia.SharePrint.Services.Tests
         {
             using var client = new Client(_fixture);
             DateTime start = DateTime.UtcNow.AddSeconds(-1);
-            string[] Written() => Pdfs().Where(f => File.GetLastWriteTimeUtc(f) >= start).ToArray();
 
             await client.Send("LocalDoPrint", Job("NoSuchPrinter"));
             await client.Send("LocalDoPrint", Job("LabelPDF"));
-            for (int i = 0; i < 120 && Written().Length == 0; i++)
-            {
-                await Task.Delay(500);
-            }
-            await Task.Delay(3000);
 
-            string pdf = Assert.Single(Written());
+            string pdf = Assert.Single(await WaitPdfs(start, 1));
             Assert.StartsWith("%PDF", File.ReadAllText(pdf).Substring(0, 4));
             Assert.Equal(0, (await client.Ask("GetLocalDeviceNames")).Value<int>("ResultCode"));
         }
 
         [Fact]
-        public async Task Dt20JobGoesToTheDriverWhoseErrorIsLogged()
+        public async Task Dt20JobPrintsOnTheDt20DriverPrinter()
         {
             using var client = new Client(_fixture);
-            string log = Path.Combine(ShareMemery.ProgramDataPath, "Log", DateTime.Now.ToString("yyyyMMdd") + ".log");
-            long start = File.Exists(log) ? new FileInfo(log).Length : 0;
+            DateTime start = DateTime.UtcNow.AddSeconds(-1);
 
             await client.Send("DoPrint", Job("", Client.DT20));
-            string written = "";
-            for (int i = 0; i < 40 && !written.Contains("'DT20 Label Printer'"); i++)
+
+            string pdf = Assert.Single(await WaitPdfs(start, 1));
+            Assert.StartsWith("%PDF", File.ReadAllText(pdf).Substring(0, 4));
+            Assert.Equal(-1, (await client.Ask("GetDevicePaths")).Value<int>("ResultCode"));
+        }
+
+        [Fact]
+        public async Task ImageUrlLabelsWithNoUsbPrinterPrintOnTheDt20DriverPrinter()
+        {
+            // A service of its own, started with no USB printer: the shared one keeps the printers that other tests attached.
+            string url = $"http://127.0.0.1:{Random.Shared.Next(20000, 60000)}";
+            var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Vellevia.SharePrint.Services.dll")}\" --urls {url}");
+            start.Environment["CSUSBDLL_DEVICES"] = "";
+            using var service = Process.Start(start);
+            try
+            {
+                using var listener = Pictures.ServeBlackPng(out string images);
+                using var ws = await Connect(new Uri(url.Replace("http", "ws")));
+                DateTime written = DateTime.UtcNow.AddSeconds(-1);
+
+                string labels = JsonConvert.SerializeObject(new[]
+                {
+                    new { ImageUrl = images + "first.png", imageWidth = 40, imageHeight = 30, Copies = 1 },
+                    new { ImageUrl = images + "second.png", imageWidth = 40, imageHeight = 30, Copies = 1 }
+                });
+                await ws.SendAsync(Encoding.UTF8.GetBytes(labels), WebSocketMessageType.Text, true, CancellationToken.None);
+
+                Assert.Equal(2, (await WaitPdfs(written, 2)).Length);
+            }
+            finally
+            {
+                service.Kill(true);
+            }
+        }
+
+        private static async Task<ClientWebSocket> Connect(Uri uri)
+        {
+            for (int i = 0; ; i++)
+            {
+                var ws = new ClientWebSocket();
+                try
+                {
+                    await ws.ConnectAsync(uri, CancellationToken.None);
+                    return ws;
+                }
+                catch (WebSocketException) when (i < 120)
+                {
+                    ws.Dispose();
+                    await Task.Delay(500);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Waits until count PDFs written since start are there, and a little longer for any further one, then returns them.
+        /// </summary>
+        private static async Task<string[]> WaitPdfs(DateTime start, int count)
+        {
+            string[] Written() => Pdfs().Where(f => File.GetLastWriteTimeUtc(f) >= start).ToArray();
+            for (int i = 0; i < 120 && Written().Length < count; i++)
             {
                 await Task.Delay(500);
-                using var stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                stream.Seek(start, SeekOrigin.Begin);
-                written = new StreamReader(stream).ReadToEnd();
             }
-
-            Assert.Contains("InvalidPrinterException", written);
-            Assert.Contains("'DT20 Label Printer'", written);
-            Assert.Equal(-1, (await client.Ask("GetDevicePaths")).Value<int>("ResultCode"));
+            await Task.Delay(3000);
+            return Written();
         }
     }
 }

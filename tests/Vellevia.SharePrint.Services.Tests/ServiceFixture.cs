@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.WebSockets;
 using System.Text;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -143,5 +144,30 @@ namespace Vellevia.SharePrint.Services.Tests
         }
 
         public static Image<Rgba32> Load(string file) => Image.Load<Rgba32>(file);
+
+        /// <summary>
+        /// Serves a black 100x100 PNG at every path under the returned url, on 127.0.0.1.
+        /// </summary>
+        public static HttpListener ServeBlackPng(out string url)
+        {
+            var listener = new HttpListener();
+            url = $"http://127.0.0.1:{Random.Shared.Next(20000, 60000)}/";
+            listener.Prefixes.Add(url);
+            listener.Start();
+            _ = Task.Run(async () =>
+            {
+                using var image = new Image<Rgba32>(100, 100, new Rgba32(0, 0, 0, 255));
+                using var png = new MemoryStream();
+                image.SaveAsPng(png);
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    context.Response.ContentLength64 = png.Length; // the service asks in HTTP/1.0
+                    await context.Response.OutputStream.WriteAsync(png.ToArray());
+                    context.Response.Close();
+                }
+            });
+            return listener;
+        }
     }
 }

@@ -1,7 +1,5 @@
-using System.Net;
 using Newtonsoft.Json;
 using SixLabors.ImageSharp;
-using SixLabors.ImageSharp.PixelFormats;
 using SixLabors.ImageSharp.Processing;
 using Vellevia.SharePrint.ShareModules.Memory;
 using Xunit;
@@ -152,27 +150,12 @@ namespace Vellevia.SharePrint.Services.Tests
         [Fact]
         public async Task ImageUrlLabelsPrintAtTheSizeTheClientSent()
         {
-            using var listener = new HttpListener();
-            int port = Random.Shared.Next(20000, 60000);
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            _ = Task.Run(async () =>
-            {
-                using var image = new Image<Rgba32>(100, 100, new Rgba32(0, 0, 0, 255));
-                using var png = new MemoryStream();
-                image.SaveAsPng(png);
-                while (listener.IsListening)
-                {
-                    var context = await listener.GetContextAsync();
-                    await context.Response.OutputStream.WriteAsync(png.ToArray());
-                    context.Response.Close();
-                }
-            });
+            using var listener = Pictures.ServeBlackPng(out string url);
             using var client = new Client(_fixture, Client.MP50);
 
             await client.Send(JsonConvert.SerializeObject(new[]
             {
-                new { ImageUrl = $"http://127.0.0.1:{port}/label.png", imageWidth = 50, imageHeight = 30, Copies = 1 }
+                new { ImageUrl = url + "label.png", imageWidth = 50, imageHeight = 30, Copies = 1 }
             }));
 
             using var page = Pictures.Load((await client.WaitPages(1)).Single());
