@@ -10,7 +10,7 @@ namespace Vellevia.SharePrint.Services
             if (services == null) throw new ArgumentNullException(nameof(services));
 
             services.AddCors(c => c.AddPolicy("CorsIpAccess", policy => policy
-                                         .SetIsOriginAllowed(host => true)
+                                         .SetIsOriginAllowed(host => Uri.TryCreate(host, UriKind.Absolute, out Uri? origin) && origin.IsLoopback)
                                          .AllowAnyMethod()
                                          .AllowAnyHeader()
                                          .AllowCredentials())

@@ -23,6 +23,7 @@ using Vellevia.SharePrint.Services.UsbDev;
 using Vellevia.SharePrint.Services.Util;
 using Vellevia.SharePrint.Services.Validator;
 using Vellevia.SharePrint.ShareModules.Helpers;
+using Vellevia.SharePrint.ShareModules.Memory;
 using Vellevia.SharePrint.ShareModules.Model;
 using Color = SixLabors.ImageSharp.Color;
 using RectangleF = SixLabors.ImageSharp.RectangleF;
@@ -32,6 +33,7 @@ namespace Vellevia.SharePrint.Services.Handler
     public class WebSocketHandler
     {
         private WebSocket _webSocket;
+        private readonly SemaphoreSlim _sendLock = new SemaphoreSlim(1, 1);
 
         private static readonly object _lockDoPrint = new object();
         private static readonly object _lockPrintJObjs = new object();
@@ -62,6 +64,7 @@ namespace Vellevia.SharePrint.Services.Handler
                 int msgType = -1;
                 StringBuilder revTextMsg = new StringBuilder();
                 MemoryStream revByteMsg = new MemoryStream();
+                Decoder utf8Decoder = Encoding.UTF8.GetDecoder();
 
                 while (_webSocket.State == WebSocketState.Open)
                 {
@@ -71,9 +74,9 @@ namespace Vellevia.SharePrint.Services.Handler
 
                     if (result.MessageType == WebSocketMessageType.Text)
                     {
-                        //字符串消息
-                        string msg = Encoding.UTF8.GetString(buffer, 0, result.Count);
-                        revTextMsg.Append(msg);
+                        //字符串消息（跨分片的多字节字符由解码器接续）
+                        char[] msg = new char[Encoding.UTF8.GetMaxCharCount(result.Count)];
+                        revTextMsg.Append(msg, 0, utf8Decoder.GetChars(buffer, 0, result.Count, msg, 0, result.EndOfMessage));
                         if (result.EndOfMessage)
                         {
                             msgType = 0;
@@ -223,7 +226,10 @@ namespace Vellevia.SharePrint.Services.Handler
                             {
                                 string? sdkPringSetJson = contentJobj["SDKPrintSet"]?.ToString();
                                 string? configFilePath = contentJobj["ConfigFilePath"]?.ToString();
-                                if (!string.IsNullOrWhiteSpace(configFilePath) && !string.IsNullOrWhiteSpace(sdkPringSetJson) && configFilePath.ToUpper().EndsWith(".INI"))
+                                //配置文件只能写在程序数据目录内
+                                string configFolder = Path.GetFullPath(ShareMemery.ProgramDataPath) + Path.DirectorySeparatorChar;
+                                if (!string.IsNullOrWhiteSpace(configFilePath) && !string.IsNullOrWhiteSpace(sdkPringSetJson) && configFilePath.ToUpper().EndsWith(".INI")
+                                    && Path.GetFullPath(configFilePath).StartsWith(configFolder, OperatingSystem.IsWindows() ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal))
                                 {
                                     SDKPrintSet? sDKPrintSet = JsonConvert.DeserializeObject<SDKPrintSet>(sdkPringSetJson);
                                     bool isSuccess = ConfigHelper.WriteConfig(configFilePath, sDKPrintSet, true);
@@ -265,6 +271,7 @@ namespace Vellevia.SharePrint.Services.Handler
         {
             if (!string.IsNullOrWhiteSpace(strMsg) && _webSocket != null && _webSocket.State == WebSocketState.Open)
             {
+                await _sendLock.WaitAsync();
                 try
                 {
                     var byteMsg = Encoding.UTF8.GetBytes(strMsg);
@@ -273,6 +280,10 @@ namespace Vellevia.SharePrint.Services.Handler
                 catch (Exception ex)
                 {
                     LogHelper.Error(ex.ToString());
+                }
+                finally
+                {
+                    _sendLock.Release();
                 }
             }
         }
@@ -373,7 +384,10 @@ namespace Vellevia.SharePrint.Services.Handler
             {
                 _printJObjs = new List<JObject>();
             }
-            _printJObjs.Add(jObj);
+            lock (_lockPrintJObjs)
+            {
+                _printJObjs.Add(jObj);
+            }
             new Thread(() =>
             {
                 lock (_lockDoPrint)
@@ -435,7 +449,10 @@ namespace Vellevia.SharePrint.Services.Handler
             {
                 _printJObjs = new List<JObject>();
             }
-            _printJObjs.Add(jObj);
+            lock (_lockPrintJObjs)
+            {
+                _printJObjs.Add(jObj);
+            }
             new Thread(() =>
             {
                 lock (_lockDoPrint)
@@ -615,7 +632,10 @@ namespace Vellevia.SharePrint.Services.Handler.CustomHandler
             {
                 _printJObjs = new List<List<PageImageObject>>();
             }
-            _printJObjs.Add(pageImageObjects);
+            lock (_lockPrintJObjs)
+            {
+                _printJObjs.Add(pageImageObjects);
+            }
             new Thread(() =>
             {
                 lock (_lockDoPrint)
@@ -724,7 +744,7 @@ namespace Vellevia.SharePrint.Services.Handler.CustomHandler
                 {
                     //图片绘制区域
                     RectangleF area = new RectangleF((float)pageImageObject.HorizontalNum * printDpi, (float)pageImageObject.VerticalNum * printDpi, (float)pageImageObject.Width * printDpi, (float)pageImageObject.Height * printDpi);
-                    Stream? stream = ImageHelper.GetImageStreamByUrl(pageImageObject.ImageUrl);
+                    using Stream? stream = ImageHelper.GetImageStreamByUrl(pageImageObject.ImageUrl);
                     if (stream != null)
                     {
                         //每一个绘制标签范围
@@ -769,6 +789,7 @@ namespace Vellevia.SharePrint.Services.Handler.CustomHandler
 
                         DriverUtil driverHelper = new DriverUtil();
                         driverHelper.PrintImage(drivePrint);
+                        drivePrint.Bitmap?.Dispose();
                         draleZaWindowsPrintModel.Image.Dispose(); //释放内存
                     }
                 }
@@ -792,7 +813,11 @@ namespace Vellevia.SharePrint.Services.Handler.CustomHandler
             {
                 image32.Save(memoryStream, new PngEncoder());
                 memoryStream.Seek(0, SeekOrigin.Begin);
-                bitmap = new Bitmap(memoryStream);
+                //复制一份，使位图不依赖已释放的流
+                using (Bitmap streamBitmap = new Bitmap(memoryStream))
+                {
+                    bitmap = new Bitmap(streamBitmap);
+                }
             }
 
             return bitmap;

@@ -1,4 +1,7 @@
 using System.Net;
+using Microsoft.AspNetCore.Cors.Infrastructure;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -19,6 +22,14 @@ namespace Vellevia.SharePrint.Services.Tests
         {
             var response = await _fixture.Factory.CreateClient().GetAsync("/swagger/index.html");
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        }
+
+        [Fact]
+        public void CorsPolicyWithCredentialsAllowsOnlyPagesOfThisMachine()
+        {
+            var policy = _fixture.Factory.Services.GetRequiredService<IOptions<CorsOptions>>().Value.GetPolicy("CorsIpAccess");
+            Assert.True(policy.IsOriginAllowed("http://localhost:8080"));
+            Assert.False(policy.IsOriginAllowed("https://shop.example"));
         }
 
         [Fact]

@@ -95,10 +95,17 @@ namespace Vellevia.SharePrint.Services.Tests
         {
             using var client = new Client(_fixture, Client.LP);
             string notIni = Path.Combine(ShareMemery.ProgramDataPath, "LP.txt");
+            string outside = Path.Combine(Path.GetTempPath(), $"LP-{Guid.NewGuid():N}.ini");
+            string cjkIni = Path.Combine(ShareMemery.ProgramDataPath, "标签设置.ini");
             var settings = JsonConvert.SerializeObject(new { DPI = 8, PrintHeightdot = 160, Copy = 2 });
+            // a message over 4096 bytes whose first Chinese character spans the handler's 4096-byte chunks
+            string head = "{\"Action\":\"SaveConfig\",\"Content\":{\"Pad\":\"", path = $"\",\"ConfigFilePath\":\"{ShareMemery.ProgramDataPath}/";
+            string pad = new string('x', 4095 - System.Text.Encoding.UTF8.GetByteCount(head + path));
             try
             {
                 await client.Send("SaveConfig", new { ConfigFilePath = notIni, SDKPrintSet = settings });
+                await client.Send("SaveConfig", new { ConfigFilePath = outside, SDKPrintSet = settings });
+                await client.Send(head + pad + path + "标签设置.ini\",\"SDKPrintSet\":" + JsonConvert.ToString(settings) + "}}");
                 await client.Send("SaveConfig", new { ConfigFilePath = ShareMemery.ConfigFilePath_LP, SDKPrintSet = settings });
                 await client.Send("DoPrint", new
                 {
@@ -108,6 +115,8 @@ namespace Vellevia.SharePrint.Services.Tests
 
                 await client.WaitResult(Client.LP, "打印已完成");
                 Assert.False(File.Exists(notIni));
+                Assert.False(File.Exists(outside));
+                Assert.True(File.Exists(cjkIni));
                 string[] pages = client.PageFiles();
                 Assert.Equal(2, pages.Length);
                 using var page = Pictures.Load(pages[0]);
@@ -116,6 +125,8 @@ namespace Vellevia.SharePrint.Services.Tests
             finally
             {
                 File.Delete(ShareMemery.ConfigFilePath_LP);
+                File.Delete(cjkIni);
+                File.Delete(outside);
             }
         }
 
