@@ -184,10 +184,10 @@ namespace Vellevia.SharePrint.Services.UsbDev
             {
                 for (int j = 0; j < _szBmp.Width; j++)
                 {
-                    // Weights bytes 1, 2 and 3 of each four-byte pixel by 0.30, 0.59 and 0.11; the
-                    // weights sum to 1, so the result stays within 0 to 255, e.g. 200, 200, 200
-                    // gives 200.
-                    gray = (byte)(bmpByte[i * _nStride + j * 4 + 1] * 0.30 + bmpByte[i * _nStride + j * 4 + 2] * 0.59 + bmpByte[i * _nStride + j * 4 + 3] * 0.11);
+                    // Weights the R, G and B bytes (0, 1 and 2) of each Rgba32 pixel by 0.30, 0.59
+                    // and 0.11; the weights sum to 1, so the result stays within 0 to 255, e.g.
+                    // 200, 200, 200 gives 200.
+                    gray = (byte)(bmpByte[i * _nStride + j * 4] * 0.30 + bmpByte[i * _nStride + j * 4 + 1] * 0.59 + bmpByte[i * _nStride + j * 4 + 2] * 0.11);
                     if (gray < threshold)
                     {
                         // Bits fill lowest first: pixel 0 sets 0x01 of byte 0, and pixel 9 sets
@@ -248,7 +248,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 {
                     // A pixel counts as content at the fixed near-white cut-off of 240, whatever
                     // threshold is later passed to GetBytes.
-                    gray = (byte)(bmpByte[i * _nStride + j * 4 + 1] * 0.30 + bmpByte[i * _nStride + j * 4 + 2] * 0.59 + bmpByte[i * _nStride + j * 4 + 3] * 0.11);
+                    gray = (byte)(bmpByte[i * _nStride + j * 4] * 0.30 + bmpByte[i * _nStride + j * 4 + 1] * 0.59 + bmpByte[i * _nStride + j * 4 + 2] * 0.11);
                     if (gray < Gray_threshold)
                     {
                         returnByte[i * rows + j / 8] |= (byte)(1 << (j % 8));

@@ -1,6 +1,8 @@
 using Newtonsoft.Json;
 using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.PixelFormats;
 using SixLabors.ImageSharp.Processing;
+using Vellevia.SharePrint.Services.UsbDev;
 using Vellevia.SharePrint.ShareModules.Memory;
 using Xunit;
 
@@ -55,6 +57,45 @@ namespace Vellevia.SharePrint.Services.Tests
             Assert.Equal("ABC-12345", Pictures.Decode(first.Clone(x => x.Crop(new Rectangle(0, 64, 320, 96)))));
             Assert.Equal(Pictures.Dark(first, 0, 0, 320, 160), Pictures.Dark(copy, 0, 0, 320, 160));
             Assert.Equal("https://example.com/label", Pictures.Decode(qr));
+        }
+
+        private async Task<Image<Rgba32>> LpPage(params object[] drawObjects)
+        {
+            using var client = new Client(_fixture, Client.LP);
+            await client.Send("DoPrint", new { DevicePath = Client.LP, PrintSet = LpSet, PrintPages = new[] { new { Width = 40, DrawObjects = drawObjects } } });
+            await client.WaitResult(Client.LP, "打印已完成");
+            return Pictures.Load(client.PageFiles().Single());
+        }
+
+        [Fact]
+        public async Task ColouredPicturePrintsAsDots()
+        {
+            string picture = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            using (var cyan = new Image<Rgba32>(80, 80, new Rgba32(0, 255, 255, 255)))
+            {
+                cyan.SaveAsPng(picture);
+            }
+
+            using var page = await LpPage(new { Format = "IMAGE", Content = picture, X = 1, Y = 1, Width = 10, Height = 10 });
+
+            Assert.True(Pictures.Dark(page, 8, 8, 80, 80) > 80 * 70, "the cyan picture is printed");
+        }
+
+        [Fact]
+        public void MarginRowIsFoundAboveColouredContent()
+        {
+            using var image = new Image<Rgba32>(40, 40, new Rgba32(255, 255, 255, 255));
+            for (int y = 10; y < 40; y++)
+            {
+                for (int x = 0; x < 40; x++)
+                {
+                    image[x, y] = new Rgba32(0, 255, 255, 255);
+                }
+            }
+            var converter = new ImgConverter();
+            converter.SetImg(image, Client.TP2000);
+
+            Assert.Equal(9, converter.GetMarginPrevIndex());
         }
 
         [Theory]
