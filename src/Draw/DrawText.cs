@@ -83,6 +83,8 @@ namespace Vellevia.SharePrint.Services.Draw
                 {//如果内容超出于单位中，则可以压缩
                     var scaleX = (float)(rctb.Width / sizeVar.Width - 0.01);
 
+                    //压缩后的文本不比文本框宽，从文本框左边开始
+                    offsetX = rctb.X;
                     var tX = offsetX * (1f - scaleX);
 
                     var scale = Matrix3x2.CreateScale(scaleX, 1f);

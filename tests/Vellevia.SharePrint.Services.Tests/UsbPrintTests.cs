@@ -68,6 +68,15 @@ namespace Vellevia.SharePrint.Services.Tests
         }
 
         [Fact]
+        public async Task CentredTextWiderThanItsBoxIsSqueezedIntoIt()
+        {
+            using var page = await LpPage(new { Format = "TEXT", Content = "Centred label text ABCDEFGHIJ", Align = 1, X = 10, Y = 1, Width = 10, Height = 6, FontSize = "4" });
+
+            Assert.True(Pictures.Dark(page, 80, 0, 80, 64) > 100, "the text is printed in its box");
+            Assert.Equal(0, Pictures.Dark(page, 0, 0, 78, 160));
+        }
+
+        [Fact]
         public async Task ColouredPicturePrintsAsDots()
         {
             string picture = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
