@@ -192,10 +192,8 @@ namespace Vellevia.SharePrint.Services.Helper
 
                 // 将缩放后的图片绘制到背景模板的中心，并应用偏移量
                 centeredImage.Mutate(ctx => ctx.DrawImage(originalImage, new SixLabors.ImageSharp.Point(xOffset + x, yOffset + y), 1));
-                // Each call also writes the canvas to output_image.png in the current working
-                // directory, replacing the previous file. The using block disposes the loaded
-                // original, and the returned canvas belongs to the caller.
-                centeredImage.Save("output_image.png");
+                // The using block disposes the loaded original, and the returned canvas belongs to
+                // the caller.
             }
 
             return centeredImage;

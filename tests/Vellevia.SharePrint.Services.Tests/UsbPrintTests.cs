@@ -202,6 +202,7 @@ namespace Vellevia.SharePrint.Services.Tests
         {
             using var listener = Pictures.ServeBlackPng(out string url);
             using var client = new Client(_fixture, Client.MP50);
+            File.Delete("output_image.png");
 
             await client.Send(JsonConvert.SerializeObject(new[]
             {
@@ -209,6 +210,7 @@ namespace Vellevia.SharePrint.Services.Tests
             }));
 
             using var page = Pictures.Load((await client.WaitPages(1)).Single());
+            Assert.False(File.Exists("output_image.png"), "no copy of the picture is left in the working folder");
             Assert.Equal(400, page.Width);
             Assert.True(Pictures.Dark(page, 80, 72, 240, 240) > 240 * 200, "the image fills the middle of the label");
         }
