@@ -231,8 +231,8 @@ namespace Vellevia.SharePrint.Services.UsbDev
                                 // The first two bytes of each report are skipped and the rest is
                                 // copied into lpRead at count times the per-report payload. With
                                 // 65-byte reports that is 63 bytes per report at offsets 0, 63,
-                                // 126 and so on, with each copy capped at nLen.
-                                Array.Copy(dataReport1, 2, lpRead, count * (dataReport1.Length - 2), Math.Min(dataReport1.Length - 2, nLen));
+                                // 126 and so on, with each copy capped at the nLen bytes still left.
+                                Array.Copy(dataReport1, 2, lpRead, count * (dataReport1.Length - 2), Math.Min(dataReport1.Length - 2, nLen - count * (dataReport1.Length - 2)));
                                 result = 1; count++;
                                 // The loop stops once count * 63 >= nLen. For nLen 8, one report
                                 // is enough (63 >= 8); for nLen 100, two reports are read (126 >=

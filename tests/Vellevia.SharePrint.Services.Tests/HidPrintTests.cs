@@ -83,5 +83,21 @@ namespace Vellevia.SharePrint.Services.Tests
             Assert.Equal("打印被终止！", crt.printResult.PrintDes);
             Assert.InRange(Pages().Length, 1, 9);
         }
+
+        [Fact]
+        public void ReadingTwoReportsFillsTheWholeBuffer()
+        {
+            using var stream = new StandInHidDevice(@"\\?\hid#vid_1820&pid_2073&mi_00#read").Open();
+            var packet = new byte[512];
+            packet[0] = 0x01;
+            for (packet[1] = 7; packet[1] <= 8; packet[1]++)
+            {
+                HidUsbCtrlFunc.BulkWrite(stream, packet, packet.Length, 0); // each packet is acknowledged with 01, its frame id
+            }
+            var read = new byte[100];
+
+            Assert.Equal(1, HidUsbCtrlFunc.BulkRead(stream, read, read.Length, 500));
+            Assert.Equal(new byte[] { 1, 7, 1, 8 }, new[] { read[0], read[1], read[63], read[64] });
+        }
     }
 }
