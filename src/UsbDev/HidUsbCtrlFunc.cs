@@ -901,29 +901,28 @@ namespace Vellevia.SharePrint.Services.UsbDev
 
         /// <summary>
         /// Checks the families in the order LP, MP, TP, TP2000, LCP, SP and returns true at the
-        /// first family for which both types give the same membership answer. A matching answer
-        /// includes both types being outside that family.
+        /// first family that holds both types; false when no family holds both.
         /// </summary>
         public static bool IsEquality(int oldDevtype, int newDevtype)
         {
             // For example, two LP types both answer true here, so true is returned without testing
             // the other families.
-            if (IsLP(oldDevtype) == IsLP(newDevtype))
+            if (IsLP(oldDevtype) && IsLP(newDevtype))
                 return true;
 
-            if (IsMP(oldDevtype) == IsMP(newDevtype))
+            if (IsMP(oldDevtype) && IsMP(newDevtype))
                 return true;
 
-            if (IsTP(oldDevtype) == IsTP(newDevtype))
+            if (IsTP(oldDevtype) && IsTP(newDevtype))
                 return true;
 
-            if (IsTP2000(oldDevtype) == IsTP2000(newDevtype))
+            if (IsTP2000(oldDevtype) && IsTP2000(newDevtype))
                 return true;
 
-            if (IsLCP(oldDevtype) == IsLCP(newDevtype))
+            if (IsLCP(oldDevtype) && IsLCP(newDevtype))
                 return true;
 
-            if (IsSP(oldDevtype) == IsSP(newDevtype))
+            if (IsSP(oldDevtype) && IsSP(newDevtype))
                 return true;
 
             return false;

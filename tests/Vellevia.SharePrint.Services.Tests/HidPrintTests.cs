@@ -1,3 +1,4 @@
+using CustomerDefineNamespace;
 using HidPrinter;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
@@ -98,6 +99,13 @@ namespace Vellevia.SharePrint.Services.Tests
 
             Assert.Equal(1, HidUsbCtrlFunc.BulkRead(stream, read, read.Length, 500));
             Assert.Equal(new byte[] { 1, 7, 1, 8 }, new[] { read[0], read[1], read[63], read[64] });
+        }
+
+        [Fact]
+        public void TypesOfDifferentFamiliesAreNotEqual()
+        {
+            Assert.False(HidUsbCtrlFunc.IsEquality((int)EN_DevType.MP7640, (int)EN_DevType.TP6541));
+            Assert.True(HidUsbCtrlFunc.IsEquality((int)EN_DevType.TP6541, (int)EN_DevType.TP80));
         }
     }
 }
