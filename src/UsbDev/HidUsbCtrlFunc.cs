@@ -82,7 +82,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                     {
                         // On macOS only the numeric VendorID is compared, with no interface
                         // filter, so every HID interface of a matching device is kept.
-                        if (device.VendorID == 1820)
+                        if (device.VendorID == 0x1820)
                         {
                             Console.WriteLine("运行在 macOS 平台");
                             Console.WriteLine(device);
@@ -93,7 +93,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                     {
                         // Any other operating system uses the same vendor-only rule as the macOS
                         // branch.
-                        if (device.VendorID == 1820)
+                        if (device.VendorID == 0x1820)
                         {
                             Console.WriteLine(device);
                             printerDevices.Add(device);
