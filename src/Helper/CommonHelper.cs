@@ -455,7 +455,7 @@ namespace Vellevia.SharePrint.Services.Helper
                             {
                                 // FileShare.ReadWrite lets the file be read while another program
                                 // still has it open for writing.
-                                var stream = System.IO.File.Open(_filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
+                                using var stream = System.IO.File.Open(_filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
                                 IExcelDataReader excelReader = null;
                                 var type = System.IO.Path.GetExtension(_filePath);
                                 // The reader is chosen by file extension, compared in lower case.
@@ -482,6 +482,7 @@ namespace Vellevia.SharePrint.Services.Helper
                                 }
 
                                 var ds = ReadFromExcelStream(excelReader);
+                                excelReader?.Dispose();
                                 if (ds != null && ds.Tables.Count > 0)
                                 {
                                     dataTable = ds.Tables[0];
@@ -1147,7 +1148,7 @@ namespace Vellevia.SharePrint.Services.Helper
                         {
                             if (template.DrawObjects.Exists(o => o.ColumnIndex > -1))
                             {
-                                var stream = System.IO.File.Open(_filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
+                                using var stream = System.IO.File.Open(_filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
                                 IExcelDataReader? excelReader = null;
                                 var type = System.IO.Path.GetExtension(_filePath);
                                 switch (type.ToLower())
@@ -1173,6 +1174,7 @@ namespace Vellevia.SharePrint.Services.Helper
                                 // A missing table leaves rows at 1, so the page prints once with
                                 // its own content.
                                 var ds = ReadFromExcelStream(excelReader);
+                                excelReader?.Dispose();
                                 if (ds != null && ds.Tables.Count > 0)
                                 {
                                     dataTable = ds.Tables[0];
