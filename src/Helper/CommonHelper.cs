@@ -950,7 +950,7 @@ namespace Vellevia.SharePrint.Services.Helper
         /// <summary>
         /// Copies the first sheet of an ExcelDataReader into a DataSet, using its first row as
         /// column names and stopping at the first fully blank row. At most 10 columns and 999 data
-        /// rows are kept. Any exception is swallowed and only completed tables are returned. A
+        /// rows are kept. Any exception is logged and only completed tables are returned. A
         /// sheet that fails partway, or a null reader, gives the caller an empty DataSet.
         /// </summary>
         public static DataSet ReadFromExcelStream(IExcelDataReader excelReader)
@@ -1050,7 +1050,10 @@ namespace Vellevia.SharePrint.Services.Helper
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                LogHelper.Error(ex.ToString());
+            }
             return result;
         }
 
