@@ -250,6 +250,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
             printResult.State = DeviceState.CheckDevice;
 
             DoPrint();
+            CloseUsbDev();
 
             printResult.State = DeviceState.Completed;
         }
@@ -293,7 +294,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
 
         private void CloseUsbDev()
         {
-            UsbCtrlFunc.CloseHandle(hdev);
+            UsbCtrlFunc.CloseDev(ref hdev);
         }
 
         #endregion
