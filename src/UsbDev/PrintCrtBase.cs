@@ -93,6 +93,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
             printResult.UserId = paramter.UserId;
             PrintSetting = printSetting;
             PageLengths.Clear();
+            PrintImages.ForEach(image => image.Dispose());
             PrintImages.Clear();
 
             if (images is { Count: > 0 })

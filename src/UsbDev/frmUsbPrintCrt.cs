@@ -177,6 +177,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
 
             PageLengths?.Clear();
 
+            PrintImages?.ForEach(image => image.Dispose());
             PrintImages?.Clear();
 
             if (PrintSetting.OneByOne)
