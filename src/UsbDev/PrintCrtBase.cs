@@ -242,8 +242,9 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 {
                     blnTrans = PrintImage(PrintImages[0], PageLengths.Count > 0 ? PageLengths[0] : 0);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    SetMsg(string.Empty, ex.Message);
                 }
 
                 if (!blnTrans)

@@ -465,14 +465,15 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 }
 
                 bool blnTrans = false;
-                // Any exception here, including an index past the end of PageLengths, is swallowed
-                // and treated as a failed page.
+                // Any exception here, including an index past the end of PageLengths, is reported
+                // in ErrorMsg and treated as a failed page.
                 try
                 {
                     blnTrans = PrintImage(PrintImages[copy], (PageLengths?[copy]) ?? 0);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    SetMsg(string.Empty, ex.Message);
                 }
 
                 if (blnTrans == false)
