@@ -269,10 +269,10 @@ namespace Vellevia.SharePrint.Services.UsbDev
             // One buffer is reused for every report, which is why it is cleared at the top of each
             // pass.
             byte[] dataReport = new byte[writeLength];
-            // The report count is nLen / 64 + 1. For example, nLen 8 gives one report, and nLen
-            // 100 gives two: bytes 0–63, then bytes 64–99 followed by zero padding.
-            var writeLen = nLen / (writeLength - 1);
-            for (int i = 0; i < writeLen + 1; i++)
+            // The report count is nLen / 64 rounded up. For example, nLen 8 gives one report, and
+            // nLen 100 gives two: bytes 0–63, then bytes 64–99 followed by zero padding.
+            var writeLen = (nLen + writeLength - 2) / (writeLength - 1);
+            for (int i = 0; i < writeLen; i++)
             {
                 // Clearing keeps the report-ID byte at zero and pads the tail of the last report
                 // with zeros instead of leftovers from the previous report.
