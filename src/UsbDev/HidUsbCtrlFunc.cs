@@ -451,7 +451,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 DevType = (int)EN_DevType.LP6400;
             //DevType = LP6185A
             else if (path.Contains("203A"))
-                DevType = (int)EN_DevType.LP6245A;
+                DevType = (int)EN_DevType.LP6185A;
             //DevType = LP6245A
             else if (path.Contains("203B"))
                 DevType = (int)EN_DevType.LP6245A;
