@@ -74,6 +74,7 @@ namespace Vellevia.SharePrint.Services.Helper
                 var response = (HttpWebResponse)request.GetResponse();
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
+                    response.Dispose();
                     return null;
                 }
                 // The caller owns the returned network stream and must dispose it to release the
