@@ -116,7 +116,7 @@ namespace Vellevia.SharePrint.Services.Draw
             }
             catch (Exception ex)
             {
-               
+                LogHelper.Error(ex.ToString());
             }
         }
 
