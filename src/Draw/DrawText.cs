@@ -158,8 +158,6 @@ namespace Vellevia.SharePrint.Services.Draw
 
                 var textOption = new TextOptions(font);
 
-                textOption.Dpi = printSetting.DPI;
-
                 //横向时，字号的宽度转化为图片像素，尽量伸长字体
                 var sizeVar = TextMeasurer.MeasureBounds(drawObject.Content.ToString(), textOption);
                 var stableSizeVar = TextMeasurer.MeasureBounds("硕", textOption);
