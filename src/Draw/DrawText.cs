@@ -83,6 +83,8 @@ namespace Vellevia.SharePrint.Services.Draw
                 {//如果内容超出于单位中，则可以压缩
                     var scaleX = (float)(rctb.Width / sizeVar.Width - 0.01);
 
+                    //压缩后的文本不比文本框宽，从文本框左边开始
+                    offsetX = rctb.X;
                     var tX = offsetX * (1f - scaleX);
 
                     var scale = Matrix3x2.CreateScale(scaleX, 1f);
@@ -155,8 +157,6 @@ namespace Vellevia.SharePrint.Services.Draw
                 }
 
                 var textOption = new TextOptions(font);
-
-                textOption.Dpi = printSetting.DPI;
 
                 //横向时，字号的宽度转化为图片像素，尽量伸长字体
                 var sizeVar = TextMeasurer.MeasureBounds(drawObject.Content.ToString(), textOption);

@@ -455,7 +455,7 @@ namespace Vellevia.SharePrint.Services.Helper
                             {
                                 // FileShare.ReadWrite lets the file be read while another program
                                 // still has it open for writing.
-                                var stream = System.IO.File.Open(_filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
+                                using var stream = System.IO.File.Open(_filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
                                 IExcelDataReader excelReader = null;
                                 var type = System.IO.Path.GetExtension(_filePath);
                                 // The reader is chosen by file extension, compared in lower case.
@@ -482,6 +482,7 @@ namespace Vellevia.SharePrint.Services.Helper
                                 }
 
                                 var ds = ReadFromExcelStream(excelReader);
+                                excelReader?.Dispose();
                                 if (ds != null && ds.Tables.Count > 0)
                                 {
                                     dataTable = ds.Tables[0];
@@ -949,7 +950,7 @@ namespace Vellevia.SharePrint.Services.Helper
         /// <summary>
         /// Copies the first sheet of an ExcelDataReader into a DataSet, using its first row as
         /// column names and stopping at the first fully blank row. At most 10 columns and 999 data
-        /// rows are kept. Any exception is swallowed and only completed tables are returned. A
+        /// rows are kept. Any exception is logged and only completed tables are returned. A
         /// sheet that fails partway, or a null reader, gives the caller an empty DataSet.
         /// </summary>
         public static DataSet ReadFromExcelStream(IExcelDataReader excelReader)
@@ -1049,7 +1050,10 @@ namespace Vellevia.SharePrint.Services.Helper
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                LogHelper.Error(ex.ToString());
+            }
             return result;
         }
 
@@ -1147,7 +1151,7 @@ namespace Vellevia.SharePrint.Services.Helper
                         {
                             if (template.DrawObjects.Exists(o => o.ColumnIndex > -1))
                             {
-                                var stream = System.IO.File.Open(_filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
+                                using var stream = System.IO.File.Open(_filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
                                 IExcelDataReader? excelReader = null;
                                 var type = System.IO.Path.GetExtension(_filePath);
                                 switch (type.ToLower())
@@ -1173,6 +1177,7 @@ namespace Vellevia.SharePrint.Services.Helper
                                 // A missing table leaves rows at 1, so the page prints once with
                                 // its own content.
                                 var ds = ReadFromExcelStream(excelReader);
+                                excelReader?.Dispose();
                                 if (ds != null && ds.Tables.Count > 0)
                                 {
                                     dataTable = ds.Tables[0];

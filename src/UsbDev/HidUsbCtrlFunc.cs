@@ -82,7 +82,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                     {
                         // On macOS only the numeric VendorID is compared, with no interface
                         // filter, so every HID interface of a matching device is kept.
-                        if (device.VendorID == 1820)
+                        if (device.VendorID == 0x1820)
                         {
                             Console.WriteLine("运行在 macOS 平台");
                             Console.WriteLine(device);
@@ -93,7 +93,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                     {
                         // Any other operating system uses the same vendor-only rule as the macOS
                         // branch.
-                        if (device.VendorID == 1820)
+                        if (device.VendorID == 0x1820)
                         {
                             Console.WriteLine(device);
                             printerDevices.Add(device);
@@ -231,8 +231,8 @@ namespace Vellevia.SharePrint.Services.UsbDev
                                 // The first two bytes of each report are skipped and the rest is
                                 // copied into lpRead at count times the per-report payload. With
                                 // 65-byte reports that is 63 bytes per report at offsets 0, 63,
-                                // 126 and so on, with each copy capped at nLen.
-                                Array.Copy(dataReport1, 2, lpRead, count * (dataReport1.Length - 2), Math.Min(dataReport1.Length - 2, nLen));
+                                // 126 and so on, with each copy capped at the nLen bytes still left.
+                                Array.Copy(dataReport1, 2, lpRead, count * (dataReport1.Length - 2), Math.Min(dataReport1.Length - 2, nLen - count * (dataReport1.Length - 2)));
                                 result = 1; count++;
                                 // The loop stops once count * 63 >= nLen. For nLen 8, one report
                                 // is enough (63 >= 8); for nLen 100, two reports are read (126 >=
@@ -269,10 +269,10 @@ namespace Vellevia.SharePrint.Services.UsbDev
             // One buffer is reused for every report, which is why it is cleared at the top of each
             // pass.
             byte[] dataReport = new byte[writeLength];
-            // The report count is nLen / 64 + 1. For example, nLen 8 gives one report, and nLen
-            // 100 gives two: bytes 0–63, then bytes 64–99 followed by zero padding.
-            var writeLen = nLen / (writeLength - 1);
-            for (int i = 0; i < writeLen + 1; i++)
+            // The report count is nLen / 64 rounded up. For example, nLen 8 gives one report, and
+            // nLen 100 gives two: bytes 0–63, then bytes 64–99 followed by zero padding.
+            var writeLen = (nLen + writeLength - 2) / (writeLength - 1);
+            for (int i = 0; i < writeLen; i++)
             {
                 // Clearing keeps the report-ID byte at zero and pads the tail of the last report
                 // with zeros instead of leftovers from the previous report.
@@ -451,7 +451,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 DevType = (int)EN_DevType.LP6400;
             //DevType = LP6185A
             else if (path.Contains("203A"))
-                DevType = (int)EN_DevType.LP6245A;
+                DevType = (int)EN_DevType.LP6185A;
             //DevType = LP6245A
             else if (path.Contains("203B"))
                 DevType = (int)EN_DevType.LP6245A;
@@ -901,29 +901,28 @@ namespace Vellevia.SharePrint.Services.UsbDev
 
         /// <summary>
         /// Checks the families in the order LP, MP, TP, TP2000, LCP, SP and returns true at the
-        /// first family for which both types give the same membership answer. A matching answer
-        /// includes both types being outside that family.
+        /// first family that holds both types; false when no family holds both.
         /// </summary>
         public static bool IsEquality(int oldDevtype, int newDevtype)
         {
             // For example, two LP types both answer true here, so true is returned without testing
             // the other families.
-            if (IsLP(oldDevtype) == IsLP(newDevtype))
+            if (IsLP(oldDevtype) && IsLP(newDevtype))
                 return true;
 
-            if (IsMP(oldDevtype) == IsMP(newDevtype))
+            if (IsMP(oldDevtype) && IsMP(newDevtype))
                 return true;
 
-            if (IsTP(oldDevtype) == IsTP(newDevtype))
+            if (IsTP(oldDevtype) && IsTP(newDevtype))
                 return true;
 
-            if (IsTP2000(oldDevtype) == IsTP2000(newDevtype))
+            if (IsTP2000(oldDevtype) && IsTP2000(newDevtype))
                 return true;
 
-            if (IsLCP(oldDevtype) == IsLCP(newDevtype))
+            if (IsLCP(oldDevtype) && IsLCP(newDevtype))
                 return true;
 
-            if (IsSP(oldDevtype) == IsSP(newDevtype))
+            if (IsSP(oldDevtype) && IsSP(newDevtype))
                 return true;
 
             return false;

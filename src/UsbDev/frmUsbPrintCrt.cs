@@ -177,6 +177,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
 
             PageLengths?.Clear();
 
+            PrintImages?.ForEach(image => image.Dispose());
             PrintImages?.Clear();
 
             if (PrintSetting.OneByOne)
@@ -250,6 +251,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
             printResult.State = DeviceState.CheckDevice;
 
             DoPrint();
+            CloseUsbDev();
 
             printResult.State = DeviceState.Completed;
         }
@@ -293,7 +295,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
 
         private void CloseUsbDev()
         {
-            UsbCtrlFunc.CloseHandle(hdev);
+            UsbCtrlFunc.CloseDev(ref hdev);
         }
 
         #endregion
@@ -463,14 +465,15 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 }
 
                 bool blnTrans = false;
-                // Any exception here, including an index past the end of PageLengths, is swallowed
-                // and treated as a failed page.
+                // Any exception here, including an index past the end of PageLengths, is reported
+                // in ErrorMsg and treated as a failed page.
                 try
                 {
                     blnTrans = PrintImage(PrintImages[copy], (PageLengths?[copy]) ?? 0);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    SetMsg(string.Empty, ex.Message);
                 }
 
                 if (blnTrans == false)
