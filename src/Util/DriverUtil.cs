@@ -71,7 +71,7 @@ namespace Vellevia.SharePrint.Services.Util
         private static int GetThreshold(int deepness)
         {
             int threshold = 175;
-            if (deepness == 1)
+            if (deepness == 0)
             {
                 threshold = 150;
             }

@@ -2,6 +2,8 @@ using System.Diagnostics;
 using System.Net.WebSockets;
 using System.Text;
 using Newtonsoft.Json;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.PixelFormats;
 using Xunit;
 
 namespace Vellevia.SharePrint.Services.Tests
@@ -58,6 +60,33 @@ namespace Vellevia.SharePrint.Services.Tests
             string pdf = Assert.Single(await WaitPdfs(start, 1));
             Assert.StartsWith("%PDF", File.ReadAllText(pdf).Substring(0, 4));
             Assert.Equal(0, (await client.Ask("GetLocalDeviceNames")).Value<int>("ResultCode"));
+        }
+
+        [Fact]
+        public async Task DeepnessOnePrintsAGrayOf155AsBlack()
+        {
+            using var client = new Client(_fixture);
+            string gray = Path.Combine(Path.GetTempPath(), "gray-" + Guid.NewGuid().ToString("N") + ".png");
+            using (var image = new Image<Rgba32>(100, 100, new Rgba32(155, 155, 155, 255)))
+            {
+                image.SaveAsPng(gray);
+            }
+            DateTime start = DateTime.UtcNow.AddSeconds(-1);
+
+            await client.Send("LocalDoPrint", new
+            {
+                DeviceName = "LabelPDF",
+                PrintSet = new { DPI = 8, Width = 50, Height = 30, Copy = 1, Deepness = 1 },
+                PrintPages = new[] { new { DrawObjects = new[] { new { Format = "IMAGE", Content = gray, X = 5, Y = 5, Width = 20, Height = 20 } } } }
+            });
+
+            // the PDF as a 203 dpi picture, drawn by the ghostscript that cups-pdf uses
+            string pdf = Assert.Single(await WaitPdfs(start, 1));
+            string png = pdf + ".png";
+            Process.Start("gs", $"-q -dNOPAUSE -dBATCH -sDEVICE=pnggray -r203 -sOutputFile={png} {pdf}").WaitForExit();
+            using var page = Pictures.Load(png);
+            File.Delete(png);
+            Assert.True(Pictures.Dark(page, 100, 100, 40, 40) > 1500, "the gray square is printed black");
         }
 
         [Fact]
