@@ -47,14 +47,14 @@ namespace Vellevia.SharePrint.Services.Util
                     printerSettingModel.Threshold = GetThreshold(printSet.Deepness);
                     printerSettingModel.Gap = printSet.Gap;
                     printerSettingModel.Copy = printSet.Copy;
+                    bln = true;
                     foreach (var item in prints)
                     {
                         DrivePrint drivePrint = new DrivePrint() {PrinterSettingModel = printerSettingModel, Bitmap = Image32ConvertToBitmap(item) };
                         DriverUtil driverUtil = new DriverUtil();
-                        driverUtil.PrintImage(drivePrint);
+                        bln &= driverUtil.PrintImage(drivePrint);
                         item.Dispose();
                     }
-                    bln = true;
                 }
             }
             catch (Exception ex)
@@ -125,11 +125,14 @@ namespace Vellevia.SharePrint.Services.Util
             return bitmaps;
         }
 
-        public void PrintImage(DrivePrint drivePrint)
+        /// <summary>
+        /// 驱动打印，返回是否打印成功
+        /// </summary>
+        public bool PrintImage(DrivePrint drivePrint)
         {
             if (drivePrint == null || (drivePrint.Bitmap == null && drivePrint.Bitmaps == null) || drivePrint.PrinterSettingModel == null)
             {
-                return;
+                return false;
             }
             _printerSettingModel = drivePrint.PrinterSettingModel;
             _prntBitmap = drivePrint.Bitmap;
@@ -140,8 +143,9 @@ namespace Vellevia.SharePrint.Services.Util
             pd.PrinterSettings.PrinterName = _printerSettingModel.PrinterName;
             pd.DefaultPageSettings.Margins = pageMargins;
             pd.OriginAtMargins = true;  //启用页面可打印区域作为原点
-            pd.DefaultPageSettings.PaperSize = new PaperSize("custom", (int)(_prntBitmap.Width / 8 * (_printerSettingModel.Dpi / 25.4f)),
-                (int)(_prntBitmap.Height / 8 * (_printerSettingModel.Dpi / 25.4f)));
+            Bitmap pageBitmap = _prntBitmap ?? _prntBitmaps[0];   //多页时按第一页设置纸张
+            pd.DefaultPageSettings.PaperSize = new PaperSize("custom", (int)(pageBitmap.Width / 8 * (_printerSettingModel.Dpi / 25.4f)),
+                (int)(pageBitmap.Height / 8 * (_printerSettingModel.Dpi / 25.4f)));
             if (_prntBitmaps != null && _prntBitmaps.Count > 0)
             {
                 pd.PrintPage += new PrintPageEventHandler(PrintDocument_PrintPages);
@@ -153,10 +157,12 @@ namespace Vellevia.SharePrint.Services.Util
             try
             {
                 pd.Print();
+                return true;
             }
             catch (Exception ex)
             {
                 LogHelper.Error(ex.ToString());
+                return false;
             }
             finally
             {
@@ -195,6 +201,7 @@ namespace Vellevia.SharePrint.Services.Util
             catch (Exception ex)
             {
                 LogHelper.Error(ex.ToString());
+                throw;
             }
         }
 
@@ -248,6 +255,7 @@ namespace Vellevia.SharePrint.Services.Util
             catch (Exception ex)
             {
                 LogHelper.Error(ex.ToString());
+                throw;
             }
         }
 

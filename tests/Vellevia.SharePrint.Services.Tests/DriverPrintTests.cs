@@ -4,6 +4,8 @@ using System.Text;
 using Newtonsoft.Json;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
+using Vellevia.SharePrint.Services.Model;
+using Vellevia.SharePrint.Services.Util;
 using Xunit;
 
 namespace Vellevia.SharePrint.Services.Tests
@@ -87,6 +89,20 @@ namespace Vellevia.SharePrint.Services.Tests
             using var page = Pictures.Load(png);
             File.Delete(png);
             Assert.True(Pictures.Dark(page, 100, 100, 40, 40) > 1500, "the gray square is printed black");
+        }
+
+        [Fact]
+        public async Task DriverPrintingReportsAMissingPrinterAndPrintsABitmapList()
+        {
+            var job = JsonConvert.DeserializeObject<SDKSPParamter>(JsonConvert.SerializeObject(Job("")));
+            Assert.False(DriverUtil.DoPrint(job, "NoSuchPrinter"));
+
+            DateTime start = DateTime.UtcNow.AddSeconds(-1);
+            var bitmaps = new List<System.Drawing.Bitmap> { new(320, 240), new(320, 240) };
+            new DriverUtil().PrintImage(new DrivePrint { Bitmaps = bitmaps, PrinterSettingModel = new PrinterSettingModel { PrinterName = "LabelPDF", Dpi = 100, Copy = 1, Threshold = 175 } });
+
+            string pdf = Assert.Single(await WaitPdfs(start, 1));
+            Assert.Contains("/Count 2", File.ReadAllText(pdf));
         }
 
         [Fact]
