@@ -54,6 +54,7 @@ namespace Vellevia.SharePrint.Services.Util
                         DriverUtil driverUtil = new DriverUtil();
                         bln &= driverUtil.PrintImage(drivePrint);
                         item.Dispose();
+                        drivePrint.Bitmap?.Dispose();
                     }
                 }
             }
@@ -192,8 +193,8 @@ namespace Vellevia.SharePrint.Services.Util
 
                 //定义一个锐化核心
                 float[,] _sharpenKernel = new float[,] { { 0, -1, 0 }, { -1, 5, -1 }, { 0, -1, 0 } };
-                Bitmap _image = ApplyConvolutionFilter(_bitmap, _sharpenKernel);
-                _image = ConvertToBlackAndWhite(_image, _printerSettingModel.Threshold);
+                using Bitmap _sharpened = ApplyConvolutionFilter(_bitmap, _sharpenKernel);
+                using Bitmap _image = ConvertToBlackAndWhite(_sharpened, _printerSettingModel.Threshold);
                 e.Graphics.DrawImage(_image, destRect, 0, 0, _image.Width, _image.Height, GraphicsUnit.Pixel);
 
                 e.HasMorePages = false;
@@ -233,8 +234,8 @@ namespace Vellevia.SharePrint.Services.Util
                 Rectangle destRect = new Rectangle(offsetX, offsetY, newWidth, newHeight);
                 //定义一个锐化核心
                 float[,] _sharpenKernel = new float[,] { { 0, -1, 0 }, { -1, 5, -1 }, { 0, -1, 0 } };
-                Bitmap _image = ApplyConvolutionFilter(_bitmap, _sharpenKernel);
-                _image = ConvertToBlackAndWhite(_image, _printerSettingModel.Threshold);
+                using Bitmap _sharpened = ApplyConvolutionFilter(_bitmap, _sharpenKernel);
+                using Bitmap _image = ConvertToBlackAndWhite(_sharpened, _printerSettingModel.Threshold);
                 e.Graphics.DrawImage(_image, destRect, 0, 0, _image.Width, _image.Height, GraphicsUnit.Pixel);
                 if (_prntBitmaps != null && _prntBitmaps.Count > 0)
                 {
@@ -368,7 +369,10 @@ namespace Vellevia.SharePrint.Services.Util
             {
                 image32.Save(ms, new SixLabors.ImageSharp.Formats.Png.PngEncoder());
                 ms.Seek(0, SeekOrigin.Begin);
-                bm = new Bitmap(ms);
+                using (Bitmap decoded = new Bitmap(ms))
+                {
+                    bm = new Bitmap(decoded);   //复制一份，不依赖已释放的流
+                }
             }
             return bm;
         }
