@@ -239,10 +239,15 @@ namespace Vellevia.SharePrint.Services.Util
                 {
                     // Each pass clears the list before adding, so only the last path keeps a
                     // controller. For paths A and B the list ends holding B's controller, while
-                    // both paths go into the dictionary and the returned list.
-                    frmOEMPrintCrts.Clear();
-                    frmOEMPrintCrt frmUsbPrintCrt = new frmOEMPrintCrt(item);
-                    frmOEMPrintCrts.Add(frmUsbPrintCrt);
+                    // both paths go into the dictionary and the returned list. A controller already
+                    // made for the last path is kept, so a job it is printing can still be stopped
+                    // and read.
+                    if (frmOEMPrintCrts.Count <= 0 || frmOEMPrintCrts[0].DevPath != backDevPaths[backDevPaths.Count - 1])
+                    {
+                        frmOEMPrintCrts.Clear();
+                        frmOEMPrintCrt frmUsbPrintCrt = new frmOEMPrintCrt(item);
+                        frmOEMPrintCrts.Add(frmUsbPrintCrt);
+                    }
                     // The check stops a repeated path from throwing on Add, but the path is still
                     // added to the returned list each time.
                     if (!usbDeviceDic.ContainsKey(item))

@@ -174,10 +174,14 @@ namespace Vellevia.SharePrint.Services.Util
                 foreach (string item in backDevPaths)
                 {
                     // Clearing on every pass leaves only the last path's controller; for example,
-                    // paths A and B end with B's controller.
-                    frmLPPrintCrts.Clear();
-                    frmUsbPrintCrt frmUsbPrintCrt = new frmUsbPrintCrt(item);
-                    frmLPPrintCrts.Add(frmUsbPrintCrt);
+                    // paths A and B end with B's controller. A controller already made for the last
+                    // path is kept, so a job it is printing can still be stopped and read.
+                    if (frmLPPrintCrts.Count <= 0 || frmLPPrintCrts[0].DevPath != backDevPaths[backDevPaths.Count - 1])
+                    {
+                        frmLPPrintCrts.Clear();
+                        frmUsbPrintCrt frmUsbPrintCrt = new frmUsbPrintCrt(item);
+                        frmLPPrintCrts.Add(frmUsbPrintCrt);
+                    }
                     // Repeated paths are kept out of the dictionary but still added to the
                     // returned list.
                     if (!usbDeviceDic.ContainsKey(item))

@@ -58,9 +58,11 @@ namespace Vellevia.SharePrint.Services.Tests
         }
 
         [Theory]
-        [InlineData(Client.LP)]
-        [InlineData(Client.MP50)]
-        public async Task StopPrintEndsALongJob(string path)
+        [InlineData(Client.LP, false)]
+        [InlineData(Client.MP50, false)]
+        [InlineData(Client.LP, true)]
+        [InlineData(Client.MP50, true)]
+        public async Task StopPrintEndsALongJob(string path, bool listPrintersMeanwhile)
         {
             using var client = new Client(_fixture, path);
             await client.Send("DoPrint", path == Client.LP ? LpJob(20, LpSet) : new
@@ -70,6 +72,10 @@ namespace Vellevia.SharePrint.Services.Tests
                 PrintPages = new[] { new { DrawObjects = new[] { new { Format = "TEXT", Content = "MP50", X = 1, Y = 1, Width = 30, Height = 8, FontSize = "4" } } } }
             });
             await client.WaitPages(1);
+            if (listPrintersMeanwhile)
+            {
+                await client.Ask("GetDevicePaths");
+            }
 
             await client.Send("StopPrint", new { DevicePath = path });
 
