@@ -52,7 +52,8 @@ namespace Vellevia.SharePrint.Services.Util
         public static bool DoPrint(Model.SDKSPParamter paramter, string devicePath = "")
         {
             // Stays false unless a non-empty rendered image list was queued. A missing controller,
-            // no pages, an unmatched model, an empty render or any exception all return false.
+            // a controller for another path, no pages, an unmatched model, an empty render or any
+            // exception all return false.
             bool bRst = false;
             try
             {
@@ -68,8 +69,7 @@ namespace Vellevia.SharePrint.Services.Util
                 }
                 // A path that differs from the current controller replaces it only when the last
                 // scan found that path. For example, with current A and a requested C that is not
-                // in the dictionary, A's controller stays and the job is queued on it, while the
-                // model check below still reads C.
+                // in the dictionary, A's controller stays and the job is refused below.
                 if (!string.IsNullOrWhiteSpace(devicePath) && frmLibUsbPrintCrts != null && frmLibUsbPrintCrts.Count > 0 && frmLibUsbPrintCrts[0].DevPath != devicePath)
                 {
                     if (hidDeviceDic != null && hidDeviceDic.Count > 0 && hidDeviceDic.ContainsKey(devicePath))
@@ -111,7 +111,7 @@ namespace Vellevia.SharePrint.Services.Util
                     // Resets the helper's shared image list before this job's pages are rendered.
                     CommonHelper.imageExtends=new List<ImageExtend>();
                     frmHIDPrintCrt frmHIDPrintCrt = frmLibUsbPrintCrts[0];
-                    if(frmHIDPrintCrt!=null)
+                    if(frmHIDPrintCrt!=null && (string.IsNullOrWhiteSpace(devicePath) || frmHIDPrintCrt.DevPath == devicePath))
                     {
                         // Clears a cancel that StopPrint may have set on this controller, so it
                         // does not carry into the new job.
@@ -126,9 +126,8 @@ namespace Vellevia.SharePrint.Services.Util
                         if (HidUsbCtrlFunc.IsT50PRO(HidUsbCtrlFunc.GetDevType(devicePath)) || HidUsbCtrlFunc.IsT80S(HidUsbCtrlFunc.GetDevType(devicePath)))
                         {
                             // T50Pro and T80S share one renderer and pass null tape widths. The
-                            // model is read from devicePath, while the settings and images use the
-                            // controller's DevPath. The two differ only when a requested path was
-                            // missing from the dictionary.
+                            // model is read from devicePath, and the settings and images use the
+                            // controller's DevPath, which is the same path.
                             List<Image<Rgba32>> lstWhiteAndFillImageList = new List<Image<Rgba32>>();
                             SDKPrintSet sdkPrintSet = CommonHelper.GetPrintSetting(paramter, frmHIDPrintCrt.DevPath);
                             CommonHelper.GetPrintImageListForT5080(paramter, sdkPrintSet, out lstWhiteAndFillImageList, frmHIDPrintCrt.DevPath);

@@ -60,7 +60,7 @@ namespace Vellevia.SharePrint.Services.Util
                     GetDevicePaths();
                 }
                 // A known path other than the current one replaces the controller; an unknown path
-                // keeps the current one.
+                // keeps the current one, and the job is then refused below.
                 if (!string.IsNullOrWhiteSpace(devicePath) && frmOEMPrintCrts != null && frmOEMPrintCrts.Count > 0 && frmOEMPrintCrts[0].DevPath != devicePath)
                 {
                     if (usbDeviceDic != null && usbDeviceDic.Count > 0 && usbDeviceDic.ContainsKey(devicePath))
@@ -92,7 +92,7 @@ namespace Vellevia.SharePrint.Services.Util
                 {
                     CommonHelper.imageExtends = new List<ImageExtend>();
                     frmOEMPrintCrt frmUsbPrintCrt = frmOEMPrintCrts[0];
-                    if (frmUsbPrintCrt != null)
+                    if (frmUsbPrintCrt != null && (string.IsNullOrWhiteSpace(devicePath) || frmUsbPrintCrt.DevPath == devicePath))
                     {
                         // Clears a cancel left by StopPrint so it does not carry into this job.
                         frmUsbPrintCrt._bCancelled = false;
@@ -104,8 +104,7 @@ namespace Vellevia.SharePrint.Services.Util
                         if (OEMUsbCtrlFunc.IsTP2000(OEMUsbCtrlFunc.GetDevType(devicePath)))
                         {
                             // TP2000 and MP5056 both queue images with null tape widths. Settings
-                            // and images come from the controller's DevPath, and the model comes
-                            // from devicePath.
+                            // and images come from the controller's DevPath, which is devicePath.
                             List<Image<Rgba32>> lstWhiteAndFillImageList = new List<Image<Rgba32>>();
                             SDKPrintSet sdkPrintSet = CommonHelper.GetPrintSetting(paramter, frmUsbPrintCrt.DevPath);
                             CommonHelper.GetPrintImageListForTP2000(paramter, sdkPrintSet, out lstWhiteAndFillImageList, frmUsbPrintCrt.DevPath);

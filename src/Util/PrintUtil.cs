@@ -59,7 +59,7 @@ namespace Vellevia.SharePrint.Services.Util
                     GetDevicePaths();
                 }
                 // A known different path replaces the controller; an unknown one leaves the
-                // current controller in place.
+                // current controller in place, and the job is then refused below.
                 if (!string.IsNullOrWhiteSpace(devicePath) && frmLPPrintCrts != null && frmLPPrintCrts.Count > 0 && frmLPPrintCrts[0].DevPath != devicePath)
                 {
                     if (usbDeviceDic != null && usbDeviceDic.Count > 0 && usbDeviceDic.ContainsKey(devicePath))
@@ -91,7 +91,7 @@ namespace Vellevia.SharePrint.Services.Util
                 {
                     CommonHelper.imageExtends = new List<ImageExtend>();
                     frmUsbPrintCrt frmUsbPrintCrt = frmLPPrintCrts[0];
-                    if (frmUsbPrintCrt != null)
+                    if (frmUsbPrintCrt != null && (string.IsNullOrWhiteSpace(devicePath) || frmUsbPrintCrt.DevPath == devicePath))
                     {
                         // Clears a cancel StopPrint may have left so it does not carry into this
                         // job.

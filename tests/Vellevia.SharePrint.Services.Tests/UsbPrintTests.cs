@@ -154,6 +154,23 @@ namespace Vellevia.SharePrint.Services.Tests
         }
 
         [Fact]
+        public async Task AJobForAPrinterNotFoundPrintsOnNoOtherPrinter()
+        {
+            using var client = new Client(_fixture, Client.TP2000);
+            foreach (string path in new[] { @"\\?\usb#vid_1820&pid_2038#tp99", Client.TP2000 })
+            {
+                await client.Send("DoPrint", new
+                {
+                    DevicePath = path,
+                    PrintSet = new { DPI = 11.8, MaterialWidthmm = 50, MaterialHeightmm = 30, MaxDotValue = 672 },
+                    PrintPages = new[] { new { DrawObjects = new[] { new { Format = "TEXT", Content = "TP2000", X = 1, Y = 1, Width = 30, Height = 8, FontSize = "4" } } } }
+                });
+            }
+
+            Assert.Single(await client.WaitPages(2, 15));
+        }
+
+        [Fact]
         public async Task ImageUrlLabelsPrintAtTheSizeTheClientSent()
         {
             using var listener = Pictures.ServeBlackPng(out string url);
