@@ -337,6 +337,7 @@ namespace Vellevia.SharePrint.Services.Util
                                         else
                                         {
                                             Console.WriteLine("当前sp设备读写失败，更换设备");
+                                            hidStream.Close();
                                             // Removing the failed device and breaking at once
                                             // matters, because continuing the foreach after Remove
                                             // would throw on the changed list. Only this one
@@ -348,6 +349,7 @@ namespace Vellevia.SharePrint.Services.Util
                                     else
                                     {
                                         Console.WriteLine("当前sp设备读写失败，更换设备");
+                                        hidStream.Close();
                                         devList_LB.Remove(item);
                                         break;
                                     }
@@ -357,6 +359,7 @@ namespace Vellevia.SharePrint.Services.Util
                                     // An exception during the probe drops the device the same way
                                     // a failed write or read does.
                                     Console.WriteLine("当前sp设备读写失败，更换设备");
+                                    hidStream.Close();
                                     devList_LB.Remove(item);
                                     break;
                                 }
@@ -458,6 +461,7 @@ namespace Vellevia.SharePrint.Services.Util
                                         else
                                         {
                                             Console.WriteLine("当前sp设备读写失败，更换设备");
+                                            hidStream.Close();
                                             devList_LB.Remove(item);
                                             break;
                                         }
@@ -465,6 +469,7 @@ namespace Vellevia.SharePrint.Services.Util
                                     else
                                     {
                                         Console.WriteLine("当前sp设备读写失败，更换设备");
+                                        hidStream.Close();
                                         devList_LB.Remove(item);
                                         break;
                                     }
@@ -472,6 +477,7 @@ namespace Vellevia.SharePrint.Services.Util
                                 catch
                                 {
                                     Console.WriteLine("当前sp设备读写失败，更换设备");
+                                    hidStream.Close();
                                     devList_LB.Remove(item);
                                     break;
                                 }
