@@ -47,14 +47,15 @@ namespace Vellevia.SharePrint.Services.Util
                     printerSettingModel.Threshold = GetThreshold(printSet.Deepness);
                     printerSettingModel.Gap = printSet.Gap;
                     printerSettingModel.Copy = printSet.Copy;
+                    bln = true;
                     foreach (var item in prints)
                     {
                         DrivePrint drivePrint = new DrivePrint() {PrinterSettingModel = printerSettingModel, Bitmap = Image32ConvertToBitmap(item) };
                         DriverUtil driverUtil = new DriverUtil();
-                        driverUtil.PrintImage(drivePrint);
+                        bln &= driverUtil.PrintImage(drivePrint);
                         item.Dispose();
+                        drivePrint.Bitmap?.Dispose();
                     }
-                    bln = true;
                 }
             }
             catch (Exception ex)
@@ -71,7 +72,7 @@ namespace Vellevia.SharePrint.Services.Util
         private static int GetThreshold(int deepness)
         {
             int threshold = 175;
-            if (deepness == 1)
+            if (deepness == 0)
             {
                 threshold = 150;
             }
@@ -125,11 +126,14 @@ namespace Vellevia.SharePrint.Services.Util
             return bitmaps;
         }
 
-        public void PrintImage(DrivePrint drivePrint)
+        /// <summary>
+        /// 驱动打印，返回是否打印成功
+        /// </summary>
+        public bool PrintImage(DrivePrint drivePrint)
         {
             if (drivePrint == null || (drivePrint.Bitmap == null && drivePrint.Bitmaps == null) || drivePrint.PrinterSettingModel == null)
             {
-                return;
+                return false;
             }
             _printerSettingModel = drivePrint.PrinterSettingModel;
             _prntBitmap = drivePrint.Bitmap;
@@ -140,8 +144,9 @@ namespace Vellevia.SharePrint.Services.Util
             pd.PrinterSettings.PrinterName = _printerSettingModel.PrinterName;
             pd.DefaultPageSettings.Margins = pageMargins;
             pd.OriginAtMargins = true;  //启用页面可打印区域作为原点
-            pd.DefaultPageSettings.PaperSize = new PaperSize("custom", (int)(_prntBitmap.Width / 8 * (_printerSettingModel.Dpi / 25.4f)),
-                (int)(_prntBitmap.Height / 8 * (_printerSettingModel.Dpi / 25.4f)));
+            Bitmap pageBitmap = _prntBitmap ?? _prntBitmaps[0];   //多页时按第一页设置纸张
+            pd.DefaultPageSettings.PaperSize = new PaperSize("custom", (int)(pageBitmap.Width / 8 * (_printerSettingModel.Dpi / 25.4f)),
+                (int)(pageBitmap.Height / 8 * (_printerSettingModel.Dpi / 25.4f)));
             if (_prntBitmaps != null && _prntBitmaps.Count > 0)
             {
                 pd.PrintPage += new PrintPageEventHandler(PrintDocument_PrintPages);
@@ -153,10 +158,12 @@ namespace Vellevia.SharePrint.Services.Util
             try
             {
                 pd.Print();
+                return true;
             }
             catch (Exception ex)
             {
                 LogHelper.Error(ex.ToString());
+                return false;
             }
             finally
             {
@@ -186,8 +193,8 @@ namespace Vellevia.SharePrint.Services.Util
 
                 //定义一个锐化核心
                 float[,] _sharpenKernel = new float[,] { { 0, -1, 0 }, { -1, 5, -1 }, { 0, -1, 0 } };
-                Bitmap _image = ApplyConvolutionFilter(_bitmap, _sharpenKernel);
-                _image = ConvertToBlackAndWhite(_image, _printerSettingModel.Threshold);
+                using Bitmap _sharpened = ApplyConvolutionFilter(_bitmap, _sharpenKernel);
+                using Bitmap _image = ConvertToBlackAndWhite(_sharpened, _printerSettingModel.Threshold);
                 e.Graphics.DrawImage(_image, destRect, 0, 0, _image.Width, _image.Height, GraphicsUnit.Pixel);
 
                 e.HasMorePages = false;
@@ -195,6 +202,7 @@ namespace Vellevia.SharePrint.Services.Util
             catch (Exception ex)
             {
                 LogHelper.Error(ex.ToString());
+                throw;
             }
         }
 
@@ -226,8 +234,8 @@ namespace Vellevia.SharePrint.Services.Util
                 Rectangle destRect = new Rectangle(offsetX, offsetY, newWidth, newHeight);
                 //定义一个锐化核心
                 float[,] _sharpenKernel = new float[,] { { 0, -1, 0 }, { -1, 5, -1 }, { 0, -1, 0 } };
-                Bitmap _image = ApplyConvolutionFilter(_bitmap, _sharpenKernel);
-                _image = ConvertToBlackAndWhite(_image, _printerSettingModel.Threshold);
+                using Bitmap _sharpened = ApplyConvolutionFilter(_bitmap, _sharpenKernel);
+                using Bitmap _image = ConvertToBlackAndWhite(_sharpened, _printerSettingModel.Threshold);
                 e.Graphics.DrawImage(_image, destRect, 0, 0, _image.Width, _image.Height, GraphicsUnit.Pixel);
                 if (_prntBitmaps != null && _prntBitmaps.Count > 0)
                 {
@@ -248,6 +256,7 @@ namespace Vellevia.SharePrint.Services.Util
             catch (Exception ex)
             {
                 LogHelper.Error(ex.ToString());
+                throw;
             }
         }
 
@@ -360,7 +369,10 @@ namespace Vellevia.SharePrint.Services.Util
             {
                 image32.Save(ms, new SixLabors.ImageSharp.Formats.Png.PngEncoder());
                 ms.Seek(0, SeekOrigin.Begin);
-                bm = new Bitmap(ms);
+                using (Bitmap decoded = new Bitmap(ms))
+                {
+                    bm = new Bitmap(decoded);   //复制一份，不依赖已释放的流
+                }
             }
             return bm;
         }

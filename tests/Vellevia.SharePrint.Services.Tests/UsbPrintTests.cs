@@ -108,9 +108,11 @@ namespace Vellevia.SharePrint.Services.Tests
         }
 
         [Theory]
-        [InlineData(Client.LP)]
-        [InlineData(Client.MP50)]
-        public async Task StopPrintEndsALongJob(string path)
+        [InlineData(Client.LP, false)]
+        [InlineData(Client.MP50, false)]
+        [InlineData(Client.LP, true)]
+        [InlineData(Client.MP50, true)]
+        public async Task StopPrintEndsALongJob(string path, bool listPrintersMeanwhile)
         {
             using var client = new Client(_fixture, path);
             await client.Send("DoPrint", path == Client.LP ? LpJob(20, LpSet) : new
@@ -120,6 +122,10 @@ namespace Vellevia.SharePrint.Services.Tests
                 PrintPages = new[] { new { DrawObjects = new[] { new { Format = "TEXT", Content = "MP50", X = 1, Y = 1, Width = 30, Height = 8, FontSize = "4" } } } }
             });
             await client.WaitPages(1);
+            if (listPrintersMeanwhile)
+            {
+                await client.Ask("GetDevicePaths");
+            }
 
             await client.Send("StopPrint", new { DevicePath = path });
 
@@ -206,6 +212,23 @@ namespace Vellevia.SharePrint.Services.Tests
             Assert.Equal("TP2000 label", Pictures.Decode(tp));
             Assert.Equal((320, 384), (mp.Width, mp.Height));
             Assert.Equal("MP5056 label", Pictures.Decode(mp));
+        }
+
+        [Fact]
+        public async Task AJobForAPrinterNotFoundPrintsOnNoOtherPrinter()
+        {
+            using var client = new Client(_fixture, Client.TP2000);
+            foreach (string path in new[] { @"\\?\usb#vid_1820&pid_2038#tp99", Client.TP2000 })
+            {
+                await client.Send("DoPrint", new
+                {
+                    DevicePath = path,
+                    PrintSet = new { DPI = 11.8, MaterialWidthmm = 50, MaterialHeightmm = 30, MaxDotValue = 672 },
+                    PrintPages = new[] { new { DrawObjects = new[] { new { Format = "TEXT", Content = "TP2000", X = 1, Y = 1, Width = 30, Height = 8, FontSize = "4" } } } }
+                });
+            }
+
+            Assert.Single(await client.WaitPages(2, 15));
         }
 
         [Fact]
