@@ -117,7 +117,7 @@ namespace Vellevia.SharePrint.Services.Util
                             }
                         }
                         //MP5056打印
-                        else if (OEMUsbCtrlFunc.IsMP5056(UsbCtrlFunc.GetDevType(devicePath)))
+                        else if (OEMUsbCtrlFunc.IsMP5056(OEMUsbCtrlFunc.GetDevType(devicePath)))
                         {
                             List<Image<Rgba32>> lstWhiteAndFillImageList = new List<Image<Rgba32>>();
                             SDKPrintSet sdkPrintSet = CommonHelper.GetPrintSetting(paramter, frmUsbPrintCrt.DevPath);

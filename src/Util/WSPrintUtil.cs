@@ -46,7 +46,7 @@ namespace Vellevia.SharePrint.Services.Util
                     if (HIDPrintUtil.DoPrint(paramter, devicePath))
                         res = true;
                 }
-                else if (OEMUsbCtrlFunc.IsTP2000(OEMUsbCtrlFunc.GetDevType(devicePath)) || OEMUsbCtrlFunc.IsMP5056(UsbCtrlFunc.GetDevType(devicePath)))
+                else if (OEMUsbCtrlFunc.IsTP2000(OEMUsbCtrlFunc.GetDevType(devicePath)) || OEMUsbCtrlFunc.IsMP5056(OEMUsbCtrlFunc.GetDevType(devicePath)))
                 {
                     if (OEMPrintUtil.DoPrint(paramter, devicePath))
                         res = true;
@@ -97,7 +97,7 @@ namespace Vellevia.SharePrint.Services.Util
                     {
                         HIDPrintUtil.StopPrint(devicePath);
                     }
-                    else if (OEMUsbCtrlFunc.IsTP2000(OEMUsbCtrlFunc.GetDevType(devicePath)) || OEMUsbCtrlFunc.IsMP5056(UsbCtrlFunc.GetDevType(devicePath)))
+                    else if (OEMUsbCtrlFunc.IsTP2000(OEMUsbCtrlFunc.GetDevType(devicePath)) || OEMUsbCtrlFunc.IsMP5056(OEMUsbCtrlFunc.GetDevType(devicePath)))
                     {
                         OEMPrintUtil.StopPrint(devicePath);
                     }
@@ -138,7 +138,7 @@ namespace Vellevia.SharePrint.Services.Util
                     {
                         res = HIDPrintUtil.GetPrintResult(devicePath);
                     }
-                    else if (OEMUsbCtrlFunc.IsTP2000(OEMUsbCtrlFunc.GetDevType(devicePath)) || OEMUsbCtrlFunc.IsMP5056(UsbCtrlFunc.GetDevType(devicePath)))
+                    else if (OEMUsbCtrlFunc.IsTP2000(OEMUsbCtrlFunc.GetDevType(devicePath)) || OEMUsbCtrlFunc.IsMP5056(OEMUsbCtrlFunc.GetDevType(devicePath)))
                     {
                         res = OEMPrintUtil.GetPrintResult(devicePath);
                     }
