@@ -45,6 +45,7 @@ namespace Vellevia.SharePrint.Services.Tests
             using var client = new Client(_fixture, Client.LP);
             await client.Send("DoPrint", LpJob(2, LpSet));
 
+            await client.WaitPages(3); // the printer keeps the last job's result until this one starts
             var result = await client.WaitResult(Client.LP, "打印已完成");
             Assert.Equal("user-1", result.Value<string>("UserId"));
             string[] pages = client.PageFiles();
@@ -63,6 +64,7 @@ namespace Vellevia.SharePrint.Services.Tests
         {
             using var client = new Client(_fixture, Client.LP);
             await client.Send("DoPrint", new { DevicePath = Client.LP, PrintSet = LpSet, PrintPages = new[] { new { Width = 40, DrawObjects = drawObjects } } });
+            await client.WaitPages(1);
             await client.WaitResult(Client.LP, "打印已完成");
             return Pictures.Load(client.PageFiles().Single());
         }
@@ -169,6 +171,7 @@ namespace Vellevia.SharePrint.Services.Tests
                     PrintPages = new[] { new { Width = 30, DrawObjects = new[] { new { Format = "TEXT", Content = "INI", X = 1, Y = 1, Width = 20, Height = 8, FontSize = "5" } } } }
                 });
 
+                await client.WaitPages(2);
                 await client.WaitResult(Client.LP, "打印已完成");
                 Assert.False(File.Exists(notIni));
                 Assert.False(File.Exists(outside));
