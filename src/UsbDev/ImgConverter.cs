@@ -52,10 +52,8 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 img.Mutate(x => x.Rotate(180));
                 img.Mutate(ctx => ctx.Flip(FlipMode.Vertical));
                 _szBmp = img.Size();
-                int bmpWidth = img.Width;
-                int bmpHeight = img.Height;
                 // Rgba32 stores four bytes per pixel, so a 384-pixel row takes 1536 bytes.
-                _nStride = bmpWidth * 4;
+                _nStride = img.Width * 4;
                 _btData = new byte[_nStride * img.Height];
                 img.CopyPixelDataTo(_btData);
             }
@@ -68,9 +66,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 img.Mutate(x => x.Rotate(180));
                 img.Mutate(ctx => ctx.Flip(FlipMode.Vertical));
                 _szBmp = img.Size();
-                int bmpWidth = img.Width;
-                int bmpHeight = img.Height;
-                _nStride = bmpWidth * 4;
+                _nStride = img.Width * 4;
                 _btData = new byte[_nStride * img.Height];
                 img.CopyPixelDataTo(_btData);
             }
@@ -82,9 +78,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 img.Mutate(x => x.Rotate(180));
                 img.Mutate(ctx => ctx.Flip(FlipMode.Vertical));
                 _szBmp = img.Size();
-                int bmpWidth = img.Width;
-                int bmpHeight = img.Height;
-                _nStride = bmpWidth * 4;
+                _nStride = img.Width * 4;
                 _btData = new byte[_nStride * img.Height];
                 img.CopyPixelDataTo(_btData);
             }
@@ -95,9 +89,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 img.Mutate(x => x.Rotate(180));
                 img.Mutate(ctx => ctx.Flip(FlipMode.Vertical));
                 _szBmp = img.Size();
-                int bmpWidth = img.Width;
-                int bmpHeight = img.Height;
-                _nStride = bmpWidth * 4;
+                _nStride = img.Width * 4;
                 _btData = new byte[_nStride * img.Height];
                 img.CopyPixelDataTo(_btData);
             }
@@ -108,9 +100,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 img.Mutate(x => x.Rotate(180));
                 img.Mutate(ctx => ctx.Flip(FlipMode.Vertical));
                 _szBmp = img.Size();
-                int bmpWidth = img.Width;
-                int bmpHeight = img.Height;
-                _nStride = bmpWidth * 4;
+                _nStride = img.Width * 4;
                 _btData = new byte[_nStride * img.Height];
                 img.CopyPixelDataTo(_btData);
             }
@@ -121,9 +111,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 img.Mutate(x => x.Rotate(180));
                 img.Mutate(ctx => ctx.Flip(FlipMode.Vertical));
                 _szBmp = img.Size();
-                int bmpWidth = img.Width;
-                int bmpHeight = img.Height;
-                _nStride = bmpWidth * 4;
+                _nStride = img.Width * 4;
                 _btData = new byte[_nStride * img.Height];
                 img.CopyPixelDataTo(_btData);
             }
@@ -159,9 +147,9 @@ namespace Vellevia.SharePrint.Services.UsbDev
 
             // Bytes per output row, rounded up: a width of 100 gives 13 bytes, and the last byte
             // uses four bits.
-            int rows = (_szBmp.Width + 7) / 8;
-            byte[] returnByte = new byte[rows * nCnt];
-            if ((returnByte == null) || returnByte.Length != rows * nCnt)
+            int bytesPerRow = (_szBmp.Width + 7) / 8;
+            byte[] returnByte = new byte[bytesPerRow * nCnt];
+            if ((returnByte == null) || returnByte.Length != bytesPerRow * nCnt)
             {
                 return null;
             }
@@ -192,7 +180,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                     {
                         // Bits fill lowest first: pixel 0 sets 0x01 of byte 0, and pixel 9 sets
                         // 0x02 of byte 1.
-                        returnByte[i * rows + j / 8] |= (byte)(1 << (j % 8));
+                        returnByte[i * bytesPerRow + j / 8] |= (byte)(1 << (j % 8));
 
                         if (bIfFirst)
                         {
@@ -226,8 +214,8 @@ namespace Vellevia.SharePrint.Services.UsbDev
             nCnt = Math.Min(_szBmp.Height - nIndex, nCnt);
 
 
-            int rows = (_szBmp.Width + 7) / 8;
-            byte[] returnByte = new byte[rows * nCnt];
+            int bytesPerRow = (_szBmp.Width + 7) / 8;
+            byte[] returnByte = new byte[bytesPerRow * nCnt];
 
 
             byte[] bmpByte = new byte[nCnt * _nStride];
@@ -251,7 +239,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                     gray = (byte)(bmpByte[i * _nStride + j * 4] * 0.30 + bmpByte[i * _nStride + j * 4 + 1] * 0.59 + bmpByte[i * _nStride + j * 4 + 2] * 0.11);
                     if (gray < Gray_threshold)
                     {
-                        returnByte[i * rows + j / 8] |= (byte)(1 << (j % 8));
+                        returnByte[i * bytesPerRow + j / 8] |= (byte)(1 << (j % 8));
                         if (i > 0)
                         {
                             // Returns at the first dark pixel, so the scan reads only up to that
