@@ -225,14 +225,14 @@ namespace Vellevia.SharePrint.Services.UsbDev
                             // Read blocks for one input report. An exception from it, such as on
                             // timeout, leaves the loop through the inner catch and keeps whatever
                             // result was already set.
-                            byte[] dataReport1 = hDev.Read();
+                            byte[] dataReport = hDev.Read();
                             if (lpRead != null)
                             {
                                 // The first two bytes of each report are skipped and the rest is
                                 // copied into lpRead at count times the per-report payload. With
                                 // 65-byte reports that is 63 bytes per report at offsets 0, 63,
                                 // 126 and so on, with each copy capped at the nLen bytes still left.
-                                Array.Copy(dataReport1, 2, lpRead, count * (dataReport1.Length - 2), Math.Min(dataReport1.Length - 2, nLen - count * (dataReport1.Length - 2)));
+                                Array.Copy(dataReport, 2, lpRead, count * (dataReport.Length - 2), Math.Min(dataReport.Length - 2, nLen - count * (dataReport.Length - 2)));
                                 result = 1; count++;
                                 // The loop stops once count * 63 >= nLen. For nLen 8, one report
                                 // is enough (63 >= 8); for nLen 100, two reports are read (126 >=
@@ -271,8 +271,8 @@ namespace Vellevia.SharePrint.Services.UsbDev
             byte[] dataReport = new byte[writeLength];
             // The report count is nLen / 64 rounded up. For example, nLen 8 gives one report, and
             // nLen 100 gives two: bytes 0–63, then bytes 64–99 followed by zero padding.
-            var writeLen = (nLen + writeLength - 2) / (writeLength - 1);
-            for (int i = 0; i < writeLen; i++)
+            var reportCount = (nLen + writeLength - 2) / (writeLength - 1);
+            for (int i = 0; i < reportCount; i++)
             {
                 // Clearing keeps the report-ID byte at zero and pads the tail of the last report
                 // with zeros instead of leftovers from the previous report.
@@ -286,7 +286,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                     if (lpWrite.Length <= index)
                         break;
 
-                    dataReport[j] = lpWrite[i * (writeLength - 1) + (j - 1)];
+                    dataReport[j] = lpWrite[index];
                 }
 
                 // The CanWrite test is repeated for every report; when the stream cannot write,
