@@ -322,7 +322,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
             {
                 const int TrsCnt = 508;
                 int devdotrow = PrintSetting.MaxDotValue / 8;
-                int nPageCount = 16370 / devdotrow;
+                int nChunkColumns = 16370 / devdotrow;
                 int nReserved = 14;
                 var pageReg = new PAGE_REG_BITS();
                 if (_nCurrentColumnIndex == 0)
@@ -337,9 +337,9 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 }
 
                 ushort wDataCnt;
-                if (_nColumnLeftCount > nPageCount)
+                if (_nColumnLeftCount > nChunkColumns)
                 {
-                    wDataCnt = (ushort)nPageCount;
+                    wDataCnt = (ushort)nChunkColumns;
                 }
                 else
                 {
@@ -372,13 +372,13 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 _btBuf[13] = 0;
 
                 //校验和：头部 2-13 字节加每个完整 256 字节块的最后一个字节
-                ushort wHightMSB = (ushort)(wDataCnt * devdotrow + 14);
+                ushort wChunkLen = (ushort)(wDataCnt * devdotrow + 14);
                 ushort nCheckSum = 0;
                 for (int i = 2; i < 14; i++)
                 {
                     nCheckSum += _btBuf[i];
                 }
-                for (int i = 0; i < wHightMSB / 256; i++)
+                for (int i = 0; i < wChunkLen / 256; i++)
                 {
                     nCheckSum += _btBuf[(i + 1) * 256 - 1];
                 }

@@ -476,7 +476,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                     SetMsg(string.Empty, ex.Message);
                 }
 
-                if (blnTrans == false)
+                if (!blnTrans)
                 {
                     if (_bCancelled) // 由于网络方式调用，所以不应Abort线程，分开写
                     {
@@ -604,7 +604,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 _btBuf.Initialize();
 
                 // Columns per chunk; with MaxDotValue 160 this is 16370 / 20 = 818.
-                int nPageCount = 16370 / (PrintSetting.MaxDotValue / 8);
+                int nChunkColumns = 16370 / devdotrow;
                 ushort wDataCnt = 0;
 
                 int nReserved = 14;
@@ -636,10 +636,10 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 // For example, a 1000-column page first sends 818 columns and leaves 182, then
                 // sends the remaining 182 with PageEnd. A page of exactly 818 columns goes out as
                 // one chunk, because the test is strictly greater than.
-                if (_nColumnLeftCount > nPageCount)
+                if (_nColumnLeftCount > nChunkColumns)
                 {
-                    _nColumnLeftCount -= nPageCount;
-                    wDataCnt = (ushort)nPageCount;
+                    _nColumnLeftCount -= nChunkColumns;
+                    wDataCnt = (ushort)nChunkColumns;
                     // GetBytes supplies the columns starting at _nCurrentColumnIndex; a null
                     // result sends the header alone, with nReserved staying at 14.
                     var imageData = _imgCnvt.GetBytes(240, _nCurrentColumnIndex, wDataCnt);
@@ -689,13 +689,13 @@ namespace Vellevia.SharePrint.Services.UsbDev
                 _btBuf[12] = 0;
                 _btBuf[13] = 0;
 
-                // wHightMSB is the chunk length in bytes including the header, in 16-bit
+                // wChunkLen is the chunk length in bytes including the header, in 16-bit
                 // arithmetic: 182 columns × 20 + 14 = 3654.
-                ushort wHightMSB = _btBuf[5];
-                wHightMSB = (ushort)(wHightMSB << 8);
-                wHightMSB = (ushort)(wHightMSB + _btBuf[4]);
-                wHightMSB = (ushort)(wHightMSB * _btBuf[6]);
-                wHightMSB = (ushort)(wHightMSB + 14);
+                ushort wChunkLen = _btBuf[5];
+                wChunkLen = (ushort)(wChunkLen << 8);
+                wChunkLen = (ushort)(wChunkLen + _btBuf[4]);
+                wChunkLen = (ushort)(wChunkLen * _btBuf[6]);
+                wChunkLen = (ushort)(wChunkLen + 14);
 
                 // The checksum is the 16-bit sum of header bytes 2–13 plus the last byte of each
                 // full 256-byte block. For 3654 bytes nLoop is 14, which adds bytes 255, 511 and
@@ -707,7 +707,7 @@ namespace Vellevia.SharePrint.Services.UsbDev
                     nCheckSum = (ushort)(nCheckSum + _btBuf[i]); //状态字加校验和
                 }
 
-                ushort nLoop = (ushort)(wHightMSB / 256);
+                ushort nLoop = (ushort)(wChunkLen / 256);
                 if (nLoop > 0)
                 {
                     for (int i = 0; i < nLoop; i++)
