@@ -20,15 +20,14 @@ namespace Vellevia.SharePrint.Services.Helper
     /// </summary>
     public static class ImageHelper
     {
-        public static void DrawVerticalLine(Image<Rgba32> templateImage, Brush brush, float x, float y, float width, float height)
+        public static void DrawVerticalLine(Image<Rgba32> templateImage, Brush brush, float x, float y, float thickness, float endY)
         {
-            // Draws an orange line of thickness width from (x, y) to (x, height); height is used
-            // as the y coordinate of the second end point.
+            // Draws an orange line of the given thickness from (x, y) to (x, endY).
             templateImage.Mutate(o =>
             {
-                o.DrawLine(Color.Orange, width, new PointF[]
+                o.DrawLine(Color.Orange, thickness, new PointF[]
                 {
-                    new PointF(x, y),new PointF(x, height)
+                    new PointF(x, y),new PointF(x, endY)
                 });
             });
         }
@@ -36,16 +35,16 @@ namespace Vellevia.SharePrint.Services.Helper
         /// <summary>
         /// 合并图片。
         /// </summary>
-        /// <param name="mergeImagePath">加载的logo图片对象。</param>
+        /// <param name="mergeImage">加载的logo图片对象。</param>
         /// <param name="templateImage">合并目标模板图片对象。</param>
         /// <param name="x">横坐标。</param>
         /// <param name="y">纵坐标。</param>
         /// <returns>合并后的图片对象。</returns>
-        public static Image MergeImage(Image mergeImagePath, Image<Rgba32> templateImage, int x, int y)
+        public static Image MergeImage(Image mergeImage, Image<Rgba32> templateImage, int x, int y)
         {
             // The overlay is drawn at full opacity with its top-left corner at (x, y), and the
             // same template object is returned.
-            templateImage.Mutate(o => o.DrawImage(mergeImagePath, new Point(x, y), 1));
+            templateImage.Mutate(o => o.DrawImage(mergeImage, new Point(x, y), 1));
             return templateImage;
         }
 
@@ -140,11 +139,8 @@ namespace Vellevia.SharePrint.Services.Helper
                         rectSource.Height = originalImage.Height;
                     }
 
-                    // 创建 ImageSharp 的 Rectangle 对象
-                    Rectangle imageSharpRect = new Rectangle(rectSource.X, rectSource.Y, rectSource.Width, rectSource.Height);
-
                     // 使用 Mutate 方法和 Crop 方法
-                    originalImage.Mutate(x => x.Crop(imageSharpRect));
+                    originalImage.Mutate(x => x.Crop(rectSource));
                     originalImage.Mutate(x => x.Resize(maxWidth, maxHeight));
                 }
                 return originalImage;
@@ -236,18 +232,18 @@ namespace Vellevia.SharePrint.Services.Helper
             return scaledImage;
         }
 
-        public static void SaveBMP(string strUrl, string strFileName, Image<Rgba32> image)
+        public static void SaveBMP(string strDir, string strFileName, Image<Rgba32> image)
         {
             // A blank folder or a null image returns without writing. The file name gets .bmp
             // appended, and any write error is logged rather than thrown.
-            if (string.IsNullOrWhiteSpace(strUrl) || image == null)
+            if (string.IsNullOrWhiteSpace(strDir) || image == null)
             {
                 return;
             }
 
             try
             {
-                image.SaveAsBmp(System.IO.Path.Combine(strUrl, strFileName + ".bmp"));
+                image.SaveAsBmp(System.IO.Path.Combine(strDir, strFileName + ".bmp"));
             }
             catch (Exception ex)
             {
