@@ -50,12 +50,10 @@ namespace Vellevia.SharePrint.Services.Helper
 
             foreach (SDKPrintPage template in paramter.PrintPages)
             {
-                int imageWidth = 0;
-                int imageHeight = 0;
                 // The cast truncates, so a Width of 50.9 at DPI 8 gives 407 pixels rather than
                 // 407.2.
-                imageWidth = (int)(printSetting.Width * printSetting.DPI);
-                imageHeight = (int)(printSetting.Height * printSetting.DPI);
+                int imageWidth = (int)(printSetting.Width * printSetting.DPI);
+                int imageHeight = (int)(printSetting.Height * printSetting.DPI);
                 Image<Rgba32> bitmap = new Image<Rgba32>(imageWidth, imageHeight);
                 // A new Image<Rgba32> starts with every pixel at zero, which is transparent, so
                 // the page is filled white before anything is drawn on it.
@@ -386,14 +384,14 @@ namespace Vellevia.SharePrint.Services.Helper
                             // measured width includes the added spaces.
                             string content = HandleReturnStr(template.DrawObjects[0].Content, template.DrawObjects[0].Align);
 
-                            TextOptions font = GetTextOptions(template, size);
+                            TextOptions textOptions = GetTextOptions(template, size);
                             // The measurement runs at the printer's DPI so that both bounds below
                             // are in the same units.
-                            font.Dpi = printSetting.DPI;
-                            var rect = TextMeasurer.MeasureBounds(content, font);
+                            textOptions.Dpi = printSetting.DPI;
+                            var rect = TextMeasurer.MeasureBounds(content, textOptions);
                             // One glyph is measured as a unit; the ratio of the content width to
                             // it counts how many such glyphs the text spans.
-                            var singleRect = TextMeasurer.MeasureBounds("硕", font);
+                            var singleRect = TextMeasurer.MeasureBounds("硕", textOptions);
                             //倍宽设为copies
                             int printWidth = (int)(size * copies * rect.Width / singleRect.Width);
                             // Worked example: FontSize 5 gives size 59, and text four glyphs wide
@@ -426,9 +424,9 @@ namespace Vellevia.SharePrint.Services.Helper
 
                             string content = HandleReturnStr(template.DrawObjects[0].Content, template.DrawObjects[0].Align);
 
-                            TextOptions font = GetTextOptions(template, size);
+                            TextOptions textOptions = GetTextOptions(template, size);
 
-                            var rect = TextMeasurer.MeasureBounds(content, font);
+                            var rect = TextMeasurer.MeasureBounds(content, textOptions);
                             // scale is the largest factor, capped at 1, that fits the measured
                             // text into the object's box. For a box 40 by 10 at DPI 8 (320 by 80
                             // pixels) and text 400 by 60 pixels, width gives 0.8, height gives
@@ -836,8 +834,6 @@ namespace Vellevia.SharePrint.Services.Helper
             // Pads each line of multi-line text with leading spaces so the lines line up centred
             // or right-aligned when drawn as one block. Single-line text and align 0 come back
             // unchanged, and no trailing spaces are ever added.
-            string retStr = "";
-
             if (!str.Contains('\n') || align == 0)
             {
                 return str;
@@ -886,8 +882,7 @@ namespace Vellevia.SharePrint.Services.Helper
 
             }
 
-            retStr = string.Join("\n", strs);
-            return retStr;
+            return string.Join("\n", strs);
         }
 
         /// <summary>
@@ -903,7 +898,7 @@ namespace Vellevia.SharePrint.Services.Helper
             // otherwise it uses the family from FontHelper.GetFontFamilie. It returns null only
             // when no Font was created. FontStyle is cast straight to the library's enum, so the
             // stored integer must follow that numbering.
-            TextOptions? font = null;
+            TextOptions? textOptions = null;
             string fontName = "";
             Font? renderFont = null;
             var fontColl = SystemFonts.Collection;
@@ -933,7 +928,7 @@ namespace Vellevia.SharePrint.Services.Helper
                 if (renderFont != null)
                 {
 
-                    font = new TextOptions(renderFont);
+                    textOptions = new TextOptions(renderFont);
                 }
 
             }
@@ -943,7 +938,7 @@ namespace Vellevia.SharePrint.Services.Helper
                 return null;
             }
 
-            return font;
+            return textOptions;
 
         }
 
@@ -991,7 +986,7 @@ namespace Vellevia.SharePrint.Services.Helper
                                 {
                                     if (columnNames.Exists(x => x.Equals(cellValue.ToString())) || cellValue.Equals("行号"))
                                     {
-                                        cellValue = s.ToString() + (k1 + 1).ToString();
+                                        cellValue = s + (k1 + 1).ToString();
                                     }
                                 }
                                 // A "行号" header in the first column becomes "行号0".
@@ -1100,10 +1095,10 @@ namespace Vellevia.SharePrint.Services.Helper
                             }
                             string content = HandleReturnStr(template.DrawObjects[0].Content, template.DrawObjects[0].Align);
 
-                            TextOptions font = GetTextOptions(template, size);
-                            font.Dpi = printSetting.DPI;
-                            var rect = TextMeasurer.MeasureBounds(content, font);
-                            var singleRect = TextMeasurer.MeasureBounds("硕", font);
+                            TextOptions textOptions = GetTextOptions(template, size);
+                            textOptions.Dpi = printSetting.DPI;
+                            var rect = TextMeasurer.MeasureBounds(content, textOptions);
+                            var singleRect = TextMeasurer.MeasureBounds("硕", textOptions);
                             //倍宽设为copies
                             int printWidth = (int)(size * copies * rect.Width / singleRect.Width);
                             // The width rule matches the TP path: measured text width over DPI,
@@ -1132,9 +1127,9 @@ namespace Vellevia.SharePrint.Services.Helper
 
                             string content = HandleReturnStr(template.DrawObjects[0].Content, template.DrawObjects[0].Align);
 
-                            TextOptions font = GetTextOptions(template, size);
+                            TextOptions textOptions = GetTextOptions(template, size);
 
-                            var rect = TextMeasurer.MeasureBounds(content, font);
+                            var rect = TextMeasurer.MeasureBounds(content, textOptions);
                             scale = (float)template.DrawObjects[0].Width * printSetting.DPI / rect.Width;
                             scale = Math.Min((float)template.DrawObjects[0].Height * printSetting.DPI / rect.Height, scale);
                             scale = Math.Min(scale, 1);
@@ -1313,10 +1308,8 @@ namespace Vellevia.SharePrint.Services.Helper
 
             foreach (SDKPrintPage template in paramter.PrintPages)
             {
-                int imageWidth = 0;
-                int imageHeight = 0;
-                imageHeight = (int)(printSetting.Height * printSetting.DPI);
-                imageWidth = (int)(printSetting.Width * printSetting.DPI);
+                int imageHeight = (int)(printSetting.Height * printSetting.DPI);
+                int imageWidth = (int)(printSetting.Width * printSetting.DPI);
 
                 Image<Rgba32> bitmap = new Image<Rgba32>(imageWidth, imageHeight);
                 bitmap.Mutate(x => x.Fill(Color.White));
@@ -1464,10 +1457,8 @@ namespace Vellevia.SharePrint.Services.Helper
         
             foreach (SDKPrintPage template in paramter.PrintPages)
             {
-                int imageWidth = 0;
-                int imageHeight = 0;
-                imageWidth = (int)(printSetting.Width * printSetting.DPI);
-                imageHeight = (int)(printSetting.Height * printSetting.DPI);
+                int imageWidth = (int)(printSetting.Width * printSetting.DPI);
+                int imageHeight = (int)(printSetting.Height * printSetting.DPI);
                 Image<Rgba32> bitmap = new Image<Rgba32>(imageWidth, imageHeight);
                 bitmap.Mutate(x => x.Fill(Color.White));
                 foreach (SDKPrintPageDrawObject drawObj in template.DrawObjects)
