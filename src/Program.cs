@@ -3,7 +3,6 @@ using System;
 using System.Net.WebSockets;
 using System.Text;
 using Vellevia.SharePrint.Services.Handler;
-using System.Text;
 using Vellevia.SharePrint.ShareModules.Helpers;
 
 namespace Vellevia.SharePrint.Services
