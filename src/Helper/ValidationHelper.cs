@@ -30,15 +30,15 @@ namespace Vellevia.SharePrint.Services.Helper
         /// 使用格式化字符串转化int
         /// </summary>
         /// <param name="value">原本的数据字符串。</param>
-        /// <param name="provider">数据转换格式。</param>
+        /// <param name="style">数据转换格式。</param>
         /// <returns>转化后的int数值</returns>
-        public static int IntParse(string value, NumberStyles provider)
+        public static int IntParse(string value, NumberStyles style)
         {
             try
             {
                 // The style argument controls what is accepted; e.g. "FF" with
                 // NumberStyles.HexNumber gives 255. Any exception, including overflow, yields 0.
-                return int.Parse(value, provider);
+                return int.Parse(value, style);
             }
             catch
             {
