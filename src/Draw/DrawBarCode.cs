@@ -47,8 +47,7 @@ namespace Vellevia.SharePrint.Services.Draw
                     GuardBarsMode = GuardBarsMode.MaterGuardBars,                    
                 };
 
-                var zStandTypeFace = GetSKTypeface();
-                b.LabelFont = new SkiaSharp.SKFont() { Typeface = zStandTypeFace, Size = fontsize };
+                b.LabelFont = new SkiaSharp.SKFont() { Typeface = GetSKTypeface(), Size = fontsize };
 
                 b.Encode(BarcodeStandard.Type.Ean13, text);
                 var imgData = b.GetImageData(BarcodeStandard.SaveTypes.Png);
@@ -135,9 +134,7 @@ namespace Vellevia.SharePrint.Services.Draw
                     LabelFont = new SkiaSharp.SKFont() { Size = fontsize }
                 };
 
-                var zStandTypeFace = GetSKTypeface();
-
-                b.LabelFont = new SkiaSharp.SKFont() { Typeface = zStandTypeFace, Size = fontsize };
+                b.LabelFont = new SkiaSharp.SKFont() { Typeface = GetSKTypeface(), Size = fontsize };
 
                 b.Encode(BarcodeStandard.Type.Code39, text);
                 var imgData = b.GetImageData(BarcodeStandard.SaveTypes.Png);
@@ -169,9 +166,7 @@ namespace Vellevia.SharePrint.Services.Draw
                     LabelFont = new SkiaSharp.SKFont() { Size = fontsize },
                 };
 
-                var zStandTypeFace = GetSKTypeface();
-
-                b.LabelFont = new SkiaSharp.SKFont() { Typeface = zStandTypeFace, Size = fontsize };
+                b.LabelFont = new SkiaSharp.SKFont() { Typeface = GetSKTypeface(), Size = fontsize };
 
                 b.Encode(BarcodeStandard.Type.Code128, text);
                 var imgData = b.GetImageData(BarcodeStandard.SaveTypes.Png);
