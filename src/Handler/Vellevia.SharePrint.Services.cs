@@ -26,7 +26,6 @@ using Vellevia.SharePrint.ShareModules.Helpers;
 using Vellevia.SharePrint.ShareModules.Memory;
 using Vellevia.SharePrint.ShareModules.Model;
 using Color = SixLabors.ImageSharp.Color;
-using RectangleF = SixLabors.ImageSharp.RectangleF;
 
 namespace Vellevia.SharePrint.Services.Handler
 {   
@@ -132,13 +131,13 @@ namespace Vellevia.SharePrint.Services.Handler
             {
                 if (stringBuilder != null && stringBuilder.Length > 0)
                 {
-                    string sm = stringBuilder.ToString();
+                    string message = stringBuilder.ToString();
 
-                    LogHelper.Info(Regex.Replace(sm, @"\s+", ""));
+                    LogHelper.Info(Regex.Replace(message, @"\s+", ""));
 
                     JObject? recvJObject = null;
                     JArray? recvJArray = null;
-                    if (JSONValidator.IsValidJsonForJobj(sm, out recvJObject))
+                    if (JSONValidator.IsValidJsonForJobj(message, out recvJObject))
                     {
                         //标准消息格式：Json
                         if (recvJObject != null && recvJObject.ContainsKey(MSG_ACTION_KEY))
@@ -180,7 +179,7 @@ namespace Vellevia.SharePrint.Services.Handler
                             }
                         }
                     }
-                    else if (JSONValidator.IsValidJsonForJarray(sm, out recvJArray))
+                    else if (JSONValidator.IsValidJsonForJarray(message, out recvJArray))
                     {
                         //二维码、条形码打印格式
                         if (recvJArray != null && recvJArray.Count > 0)
@@ -189,7 +188,7 @@ namespace Vellevia.SharePrint.Services.Handler
                             if (recvJobj != null && recvJobj.ContainsKey("ImageUrl") && recvJobj.ContainsKey("imageWidth") && recvJobj.ContainsKey("imageHeight"))
                             {
                                 PriviBexHandler priviBexHandler = new PriviBexHandler();
-                                priviBexHandler.PriviBexOption(sm);
+                                priviBexHandler.PriviBexOption(message);
                             }
                         }
                     }
@@ -232,7 +231,7 @@ namespace Vellevia.SharePrint.Services.Handler
                                     && Path.GetFullPath(configFilePath).StartsWith(configFolder, OperatingSystem.IsWindows() ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal))
                                 {
                                     SDKPrintSet? sDKPrintSet = JsonConvert.DeserializeObject<SDKPrintSet>(sdkPringSetJson);
-                                    bool isSuccess = ConfigHelper.WriteConfig(configFilePath, sDKPrintSet, true);
+                                    ConfigHelper.WriteConfig(configFilePath, sDKPrintSet, true);
                                 }
                             }
                         }
@@ -609,8 +608,7 @@ namespace Vellevia.SharePrint.Services.Handler.CustomHandler
                 return;
             }
 
-            List<PageImageObject> pageImageObjects = new List<PageImageObject>();
-            pageImageObjects = JsonConvert.DeserializeObject<List<PageImageObject>>(strAllMessage);
+            List<PageImageObject> pageImageObjects = JsonConvert.DeserializeObject<List<PageImageObject>>(strAllMessage);
 
             if (pageImageObjects == null || pageImageObjects.Count <= 0)
             {
@@ -681,27 +679,27 @@ namespace Vellevia.SharePrint.Services.Handler.CustomHandler
             }
 
             List<SDKPrintPage> sDKPrintPages = new List<SDKPrintPage>();
-            SDKPrintSet SDKPrintSet = new SDKPrintSet();
+            SDKPrintSet sDKPrintSet = new SDKPrintSet();
             SDKSPParamter sDKSPParamter = new SDKSPParamter();
             int i = 0;
             foreach (var item in printJObjs)
             {
                 if (i == 0)
                 {
-                    SDKPrintSet.Direction = 0;
-                    SDKPrintSet.Speed = 60;
-                    SDKPrintSet.Gap = item.Gap;
-                    SDKPrintSet.PaperType = item.PaperType;
-                    SDKPrintSet.Copy = 1;
-                    SDKPrintSet.Deepness = item.Density;
-                    SDKPrintSet.DPI = 8;
-                    SDKPrintSet.Height = item.Height;
-                    SDKPrintSet.Width = item.Width;
-                    SDKPrintSet.MaxDotValue = 384;
-                    SDKPrintSet.OneByOne = false;
-                    SDKPrintSet.Rotate = item.Rotate;
-                    SDKPrintSet.OffsetH = 0;
-                    SDKPrintSet.OffsetV = 0;
+                    sDKPrintSet.Direction = 0;
+                    sDKPrintSet.Speed = 60;
+                    sDKPrintSet.Gap = item.Gap;
+                    sDKPrintSet.PaperType = item.PaperType;
+                    sDKPrintSet.Copy = 1;
+                    sDKPrintSet.Deepness = item.Density;
+                    sDKPrintSet.DPI = 8;
+                    sDKPrintSet.Height = item.Height;
+                    sDKPrintSet.Width = item.Width;
+                    sDKPrintSet.MaxDotValue = 384;
+                    sDKPrintSet.OneByOne = false;
+                    sDKPrintSet.Rotate = item.Rotate;
+                    sDKPrintSet.OffsetH = 0;
+                    sDKPrintSet.OffsetV = 0;
                 }
 
                 SDKPrintPage sDKPrintPage = new SDKPrintPage();
@@ -731,36 +729,33 @@ namespace Vellevia.SharePrint.Services.Handler.CustomHandler
             }
 
             SDKSPParamter print = new SDKSPParamter();
-            print.PrintSet = SDKPrintSet;
+            print.PrintSet = sDKPrintSet;
             print.PrintPages = sDKPrintPages;
             bool isSuccess = WSPrintUtil.DoPrint(print, sDKSPParamter.DevicePath);
             if (!isSuccess)
             {
                 List<PriviBexPrintModel> draleZaWindowsPrintModels = new List<PriviBexPrintModel>();
-                List<Image<Rgba32>> images = new List<Image<Rgba32>>();
                 int printDpi = 8;
 
                 foreach (var pageImageObject in printJObjs)
                 {
-                    //图片绘制区域
-                    RectangleF area = new RectangleF((float)pageImageObject.HorizontalNum * printDpi, (float)pageImageObject.VerticalNum * printDpi, (float)pageImageObject.Width * printDpi, (float)pageImageObject.Height * printDpi);
                     using Stream? stream = ImageHelper.GetImageStreamByUrl(pageImageObject.ImageUrl);
                     if (stream != null)
                     {
                         //每一个绘制标签范围
-                        Image<Rgba32> canvasRgba32 = new Image<Rgba32>((int)pageImageObject.Width * printDpi, (int)pageImageObject.Height * printDpi);
+                        Image<Rgba32> canvasRgba32 = new Image<Rgba32>(pageImageObject.Width * printDpi, pageImageObject.Height * printDpi);
                         canvasRgba32.Mutate(x => { x.Fill(Color.White); });
-                        Image<Rgba32>? rotateImage = ImageHelper.CenterScaleImage(stream, (int)pageImageObject.Width * printDpi, (int)pageImageObject.Height * printDpi, 0, 0);
-                        if (rotateImage != null)
+                        Image<Rgba32>? centeredImage = ImageHelper.CenterScaleImage(stream, pageImageObject.Width * printDpi, pageImageObject.Height * printDpi, 0, 0);
+                        if (centeredImage != null)
                         {
-                            ImageHelper.MergeImage(rotateImage, canvasRgba32, 0, 0);
-                            rotateImage.Dispose();
+                            ImageHelper.MergeImage(centeredImage, canvasRgba32, 0, 0);
+                            centeredImage.Dispose();
                         }
 
                         PrinterSettingModel printerSettingModel = new PrinterSettingModel();
                         printerSettingModel.PrinterName = "DT20 Label Printer";
-                        printerSettingModel.PaperWidth = (int)pageImageObject.Width;
-                        printerSettingModel.PaperHeight = (int)pageImageObject.Height;
+                        printerSettingModel.PaperWidth = pageImageObject.Width;
+                        printerSettingModel.PaperHeight = pageImageObject.Height;
                         printerSettingModel.Dpi = 100;
                         printerSettingModel.Direction = pageImageObject.Rotate;
                         printerSettingModel.OffsetX = (int)pageImageObject.HorizontalNum;
@@ -768,7 +763,7 @@ namespace Vellevia.SharePrint.Services.Handler.CustomHandler
                         printerSettingModel.MaxDotValue = 578;
                         printerSettingModel.Threshold = 200;
                         printerSettingModel.Gap = pageImageObject.Gap;
-                        printerSettingModel.Copy = (int)pageImageObject.Copies;
+                        printerSettingModel.Copy = pageImageObject.Copies;
 
                         PriviBexPrintModel draleZaWindowsPrintModel = new PriviBexPrintModel();
                         draleZaWindowsPrintModel.Image = canvasRgba32;
@@ -787,8 +782,8 @@ namespace Vellevia.SharePrint.Services.Handler.CustomHandler
                             Bitmap = Image32ConvertToBitmap(draleZaWindowsPrintModel.Image)
                         };
 
-                        DriverUtil driverHelper = new DriverUtil();
-                        driverHelper.PrintImage(drivePrint);
+                        DriverUtil driverUtil = new DriverUtil();
+                        driverUtil.PrintImage(drivePrint);
                         drivePrint.Bitmap?.Dispose();
                         draleZaWindowsPrintModel.Image.Dispose(); //释放内存
                     }
