@@ -29,7 +29,7 @@ namespace Vellevia.SharePrint.Services.Util
                     return bln;
                 }
                 //打印
-                List<SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>> prints = new List<SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>>();
+                List<SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>> prints;
                 SDKPrintSet printSet = CommonHelper.GetPrintSetting(paramter, "");  //获取打印参数
                 //根据参数创建打印图像
                 CommonHelper.GetPrintImageListForDriver(paramter, printSet, out prints);
@@ -120,8 +120,7 @@ namespace Vellevia.SharePrint.Services.Util
             }
             foreach (var item in images)
             {
-                Bitmap image_ = Image32ConvertToBitmap(item);
-                bitmaps.Add(image_);
+                bitmaps.Add(Image32ConvertToBitmap(item));
             }
             return bitmaps;
         }
@@ -282,7 +281,6 @@ namespace Vellevia.SharePrint.Services.Util
             IntPtr resultScan0 = resultData.Scan0;
 
             int kernelWidth = kernel.GetLength(1);
-            int kernelHeight = kernel.GetLength(0);
             int kernelOffset = kernelWidth / 2;
 
             unsafe
@@ -309,16 +307,16 @@ namespace Vellevia.SharePrint.Services.Util
                                 if (offsetY >= height) offsetY = height - 1;
 
                                 int sourceIndex = (offsetY * sourceStride) + (offsetX * bytesPerPixel);
-                                r += sourcePtr[sourceIndex] * kernel[kernelY + kernelOffset, kernelX + kernelOffset];
+                                b += sourcePtr[sourceIndex] * kernel[kernelY + kernelOffset, kernelX + kernelOffset];
                                 g += sourcePtr[sourceIndex + 1] * kernel[kernelY + kernelOffset, kernelX + kernelOffset];
-                                b += sourcePtr[sourceIndex + 2] * kernel[kernelY + kernelOffset, kernelX + kernelOffset];
+                                r += sourcePtr[sourceIndex + 2] * kernel[kernelY + kernelOffset, kernelX + kernelOffset];
                             }
                         }
 
                         int resultIndex = (y * resultData.Stride) + (x * bytesPerPixel);
-                        resultPtr[resultIndex] = (byte)Math.Min(Math.Max(r, 0), 255);
+                        resultPtr[resultIndex] = (byte)Math.Min(Math.Max(b, 0), 255);
                         resultPtr[resultIndex + 1] = (byte)Math.Min(Math.Max(g, 0), 255);
-                        resultPtr[resultIndex + 2] = (byte)Math.Min(Math.Max(b, 0), 255);
+                        resultPtr[resultIndex + 2] = (byte)Math.Min(Math.Max(r, 0), 255);
                         resultPtr[resultIndex + 3] = sourcePtr[resultIndex + 3];
                     }
                 }
