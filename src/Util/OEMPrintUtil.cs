@@ -105,7 +105,7 @@ namespace Vellevia.SharePrint.Services.Util
                         {
                             // TP2000 and MP5056 both queue images with null tape widths. Settings
                             // and images come from the controller's DevPath, which is devicePath.
-                            List<Image<Rgba32>> lstWhiteAndFillImageList = new List<Image<Rgba32>>();
+                            List<Image<Rgba32>> lstWhiteAndFillImageList;
                             SDKPrintSet sdkPrintSet = CommonHelper.GetPrintSetting(paramter, frmUsbPrintCrt.DevPath);
                             CommonHelper.GetPrintImageListForTP2000(paramter, sdkPrintSet, out lstWhiteAndFillImageList, frmUsbPrintCrt.DevPath);
                             if (lstWhiteAndFillImageList != null && lstWhiteAndFillImageList.Count > 0 && frmUsbPrintCrt != null)
@@ -119,7 +119,7 @@ namespace Vellevia.SharePrint.Services.Util
                         //MP5056打印
                         else if (OEMUsbCtrlFunc.IsMP5056(OEMUsbCtrlFunc.GetDevType(devicePath)))
                         {
-                            List<Image<Rgba32>> lstWhiteAndFillImageList = new List<Image<Rgba32>>();
+                            List<Image<Rgba32>> lstWhiteAndFillImageList;
                             SDKPrintSet sdkPrintSet = CommonHelper.GetPrintSetting(paramter, frmUsbPrintCrt.DevPath);
                             CommonHelper.GetPrintImageListForMP5056(paramter, sdkPrintSet, out lstWhiteAndFillImageList, frmUsbPrintCrt.DevPath);
                             if (lstWhiteAndFillImageList != null && lstWhiteAndFillImageList.Count > 0 && frmUsbPrintCrt != null)

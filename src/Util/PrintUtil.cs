@@ -106,8 +106,8 @@ namespace Vellevia.SharePrint.Services.Util
                             // Only devices IsLP accepts are printed, and any other type falls
                             // through with false. The tape widths from rendering go into the task
                             // with the images.
-                            List<Image<Rgba32>> lstWhiteAndFillImageList = new List<Image<Rgba32>>();
-                            List<float> tapeWidth = new List<float> { };
+                            List<Image<Rgba32>> lstWhiteAndFillImageList;
+                            List<float> tapeWidth;
                             SDKPrintSet sdkPrintSet = CommonHelper.GetPrintSetting(paramter, frmUsbPrintCrt.DevPath);
                             CommonHelper.GetPrintImageListForLP(paramter, sdkPrintSet, out lstWhiteAndFillImageList, out tapeWidth, frmUsbPrintCrt.DevPath);
                             if (lstWhiteAndFillImageList != null && lstWhiteAndFillImageList.Count > 0 && frmUsbPrintCrt != null)
