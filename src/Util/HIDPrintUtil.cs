@@ -31,7 +31,7 @@ namespace Vellevia.SharePrint.Services.Util
         /// Holds the current print controller. Every add in this class follows a Clear or a new
         /// list, so it has zero or one entry, and every operation uses index 0.
         /// </summary>
-        private static List<frmHIDPrintCrt> frmLibUsbPrintCrts = new List<frmHIDPrintCrt>();
+        private static List<frmHIDPrintCrt> frmHIDPrintCrts = new List<frmHIDPrintCrt>();
         /// <summary>
         /// Maps each device path to its HidSharp device from the last scan, and DoPrint and
         /// StopPrint only switch to a path found here. GetDevicePaths and GetDevices replace it
@@ -70,19 +70,19 @@ namespace Vellevia.SharePrint.Services.Util
                 // A path that differs from the current controller replaces it only when the last
                 // scan found that path. For example, with current A and a requested C that is not
                 // in the dictionary, A's controller stays and the job is refused below.
-                if (!string.IsNullOrWhiteSpace(devicePath) && frmLibUsbPrintCrts != null && frmLibUsbPrintCrts.Count > 0 && frmLibUsbPrintCrts[0].DevPath != devicePath)
+                if (!string.IsNullOrWhiteSpace(devicePath) && frmHIDPrintCrts != null && frmHIDPrintCrts.Count > 0 && frmHIDPrintCrts[0].DevPath != devicePath)
                 {
                     if (hidDeviceDic != null && hidDeviceDic.Count > 0 && hidDeviceDic.ContainsKey(devicePath))
                     {
                         // Clearing first keeps the list at one controller, so index 0 is the
                         // device just switched to.
-                        frmLibUsbPrintCrts.Clear();
+                        frmHIDPrintCrts.Clear();
                         // The new controller gets the chosen path and its HidSharp device from the
                         // dictionary. The previous controller leaves the list, so GetPrintResult
                         // afterwards reads the new controller's result.
                         frmHIDPrintCrt frmHIDPrintCrt = new frmHIDPrintCrt(devicePath, hidDeviceDic[devicePath]);
 
-                        frmLibUsbPrintCrts.Add(frmHIDPrintCrt);
+                        frmHIDPrintCrts.Add(frmHIDPrintCrt);
                     }
                 }
                 if (!string.IsNullOrWhiteSpace(devicePath))
@@ -90,27 +90,27 @@ namespace Vellevia.SharePrint.Services.Util
                     // Covers a path given before any controller exists: scan first, then build a
                     // controller only if the scan found that path. Otherwise the controller the
                     // scan made for its first device, if any, stays at index 0.
-                    if (frmLibUsbPrintCrts == null || frmLibUsbPrintCrts.Count <= 0)
+                    if (frmHIDPrintCrts == null || frmHIDPrintCrts.Count <= 0)
                     {
                         GetDevicePaths();
                         if (hidDeviceDic != null && hidDeviceDic.Count > 0 && hidDeviceDic.ContainsKey(devicePath))
                         {
                             // A fresh list replaces the one the scan just filled, so the requested
                             // path ends up at index 0 instead of the first device found.
-                            frmLibUsbPrintCrts = new List<frmHIDPrintCrt>();
+                            frmHIDPrintCrts = new List<frmHIDPrintCrt>();
                             frmHIDPrintCrt frmHIDPrintCrt = new frmHIDPrintCrt(devicePath, hidDeviceDic[devicePath]);
 
-                            frmLibUsbPrintCrts.Add(frmHIDPrintCrt);
+                            frmHIDPrintCrts.Add(frmHIDPrintCrt);
                         }
                     }
                 }
                 // Printing needs a controller and at least one page; without both nothing is
                 // rendered and false is returned.
-                if (frmLibUsbPrintCrts != null && frmLibUsbPrintCrts.Count > 0 && paramter != null && paramter.PrintPages != null && paramter.PrintPages.Count > 0)
+                if (frmHIDPrintCrts != null && frmHIDPrintCrts.Count > 0 && paramter != null && paramter.PrintPages != null && paramter.PrintPages.Count > 0)
                 {
                     // Resets the helper's shared image list before this job's pages are rendered.
                     CommonHelper.imageExtends=new List<ImageExtend>();
-                    frmHIDPrintCrt frmHIDPrintCrt = frmLibUsbPrintCrts[0];
+                    frmHIDPrintCrt frmHIDPrintCrt = frmHIDPrintCrts[0];
                     if(frmHIDPrintCrt!=null && (string.IsNullOrWhiteSpace(devicePath) || frmHIDPrintCrt.DevPath == devicePath))
                     {
                         // Clears a cancel that StopPrint may have set on this controller, so it
@@ -128,7 +128,7 @@ namespace Vellevia.SharePrint.Services.Util
                             // T50Pro and T80S share one renderer and pass null tape widths. The
                             // model is read from devicePath, and the settings and images use the
                             // controller's DevPath, which is the same path.
-                            List<Image<Rgba32>> lstWhiteAndFillImageList = new List<Image<Rgba32>>();
+                            List<Image<Rgba32>> lstWhiteAndFillImageList;
                             SDKPrintSet sdkPrintSet = CommonHelper.GetPrintSetting(paramter, frmHIDPrintCrt.DevPath);
                             CommonHelper.GetPrintImageListForT5080(paramter, sdkPrintSet, out lstWhiteAndFillImageList, frmHIDPrintCrt.DevPath);
                             if (lstWhiteAndFillImageList != null && lstWhiteAndFillImageList.Count > 0 && frmHIDPrintCrt != null)
@@ -144,9 +144,9 @@ namespace Vellevia.SharePrint.Services.Util
                         {
                             // SP models also get the tape widths the renderer outputs, and these
                             // go into the task with the images.
-                            List<Image<Rgba32>> lstWhiteAndFillImageList = new List<Image<Rgba32>>();
+                            List<Image<Rgba32>> lstWhiteAndFillImageList;
 
-                            List<float> tapeWidth = new List<float> { };
+                            List<float> tapeWidth;
                             SDKPrintSet sdkPrintSet = CommonHelper.GetPrintSetting(paramter, frmHIDPrintCrt.DevPath);
                             CommonHelper.GetPrintImageListForSP(paramter, sdkPrintSet, out lstWhiteAndFillImageList, out tapeWidth, frmHIDPrintCrt.DevPath);
                             if (lstWhiteAndFillImageList != null && lstWhiteAndFillImageList.Count > 0 && frmHIDPrintCrt != null)
@@ -160,9 +160,9 @@ namespace Vellevia.SharePrint.Services.Util
                         {
                             // TP models take the same steps as SP with their own renderer, also
                             // passing tape widths.
-                            List<Image<Rgba32>> lstWhiteAndFillImageList = new List<Image<Rgba32>>();
+                            List<Image<Rgba32>> lstWhiteAndFillImageList;
 
-                            List<float> tapeWidth = new List<float> { };
+                            List<float> tapeWidth;
                             SDKPrintSet sdkPrintSet = CommonHelper.GetPrintSetting(paramter, frmHIDPrintCrt.DevPath);
                             CommonHelper.GetPrintImageListForTP(paramter, sdkPrintSet, out lstWhiteAndFillImageList, out tapeWidth, frmHIDPrintCrt.DevPath);
                             if (lstWhiteAndFillImageList != null && lstWhiteAndFillImageList.Count > 0 && frmHIDPrintCrt != null)
@@ -197,28 +197,28 @@ namespace Vellevia.SharePrint.Services.Util
             {
                 //如果传入的选中设备路径不为空并且初始化控制类不为空时，使用选中设备，即修改当前操作设备路径
                 //如果传入的选中设备路径不为空并且初始化控制类为空时，先获取枚举到的设备路径，然后再进行设备路径的修改
-                if (!string.IsNullOrWhiteSpace(devicePath) && frmLibUsbPrintCrts != null && frmLibUsbPrintCrts.Count > 0 && frmLibUsbPrintCrts[0].DevPath != devicePath)
+                if (!string.IsNullOrWhiteSpace(devicePath) && frmHIDPrintCrts != null && frmHIDPrintCrts.Count > 0 && frmHIDPrintCrts[0].DevPath != devicePath)
                 {
                     // Switching works as in DoPrint: a known path other than the current one gets
                     // a newly built controller, and the flag is set on that one rather than on the
                     // controller that was at index 0.
                     if (hidDeviceDic != null && hidDeviceDic.Count > 0 && hidDeviceDic.ContainsKey(devicePath))
                     {
-                        frmLibUsbPrintCrts.Clear();
+                        frmHIDPrintCrts.Clear();
                         frmHIDPrintCrt frmHIDPrintCrt = new frmHIDPrintCrt(devicePath, hidDeviceDic[devicePath]);
 
-                        frmLibUsbPrintCrts.Add(frmHIDPrintCrt);
+                        frmHIDPrintCrts.Add(frmHIDPrintCrt);
                     }
                 }
                 // No scan happens here, so with no controller yet the call does nothing.
-                if (frmLibUsbPrintCrts != null && frmLibUsbPrintCrts.Count > 0)
+                if (frmHIDPrintCrts != null && frmHIDPrintCrts.Count > 0)
                 {
-                    frmHIDPrintCrt frmHIDPrintCrt = frmLibUsbPrintCrts[0];
+                    frmHIDPrintCrt frmHIDPrintCrt = frmHIDPrintCrts[0];
                     // The list never holds more than one controller, so this search cannot find
                     // another match, and the flag is set on the controller at index 0.
                     if (!string.IsNullOrWhiteSpace(devicePath) && frmHIDPrintCrt.DevPath != devicePath)
                     {
-                        foreach (frmHIDPrintCrt item in frmLibUsbPrintCrts)
+                        foreach (frmHIDPrintCrt item in frmHIDPrintCrts)
                         {
                             if (item.DevPath == devicePath)
                             {
@@ -254,7 +254,7 @@ namespace Vellevia.SharePrint.Services.Util
             // With an empty list the index throws, the error is logged, and null is returned.
             try
             {
-                frmHIDPrintCrt frmHIDPrintCrt = frmLibUsbPrintCrts[0];
+                frmHIDPrintCrt frmHIDPrintCrt = frmHIDPrintCrts[0];
                 if (frmHIDPrintCrt != null)
                 {
                     return frmHIDPrintCrt.printResult;
@@ -287,10 +287,10 @@ namespace Vellevia.SharePrint.Services.Util
             {
                 // Only SP devices are probed. The loop breaks after the first SP device that
                 // opens, whether or not it answers, so later SP devices are not tested.
-                List<HidSharp.HidDevice> devList_LB = HidUsbCtrlFunc.GetHidDevices();//枚举HID设备
-                if (devList_LB != null && devList_LB.Count > 0)
+                List<HidSharp.HidDevice> devList = HidUsbCtrlFunc.GetHidDevices();//枚举HID设备
+                if (devList != null && devList.Count > 0)
                 {
-                    foreach (HidSharp.HidDevice item in devList_LB)
+                    foreach (HidSharp.HidDevice item in devList)
                     {
                         if (HidUsbCtrlFunc.IsSP(HidUsbCtrlFunc.GetDevType(item.DevicePath)))
                         {
@@ -316,7 +316,7 @@ namespace Vellevia.SharePrint.Services.Util
                                     dataenv[3] = (byte)value;
                                     dataenv[4] = (byte)cmd;
                                     dataenv[5] = 0;
-                                    dataenv[6] = (byte)8;
+                                    dataenv[6] = 8;
                                     dataenv[7] = 0;
                                     // A result above 0 from BulkWrite and then from BulkRead
                                     // counts as a working device; 0 or less at either step counts
@@ -342,7 +342,7 @@ namespace Vellevia.SharePrint.Services.Util
                                             // matters, because continuing the foreach after Remove
                                             // would throw on the changed list. Only this one
                                             // device is dropped.
-                                            devList_LB.Remove(item);
+                                            devList.Remove(item);
                                             break;
                                         }
                                     }
@@ -350,7 +350,7 @@ namespace Vellevia.SharePrint.Services.Util
                                     {
                                         Console.WriteLine("当前sp设备读写失败，更换设备");
                                         hidStream.Close();
-                                        devList_LB.Remove(item);
+                                        devList.Remove(item);
                                         break;
                                     }
                                 }
@@ -360,7 +360,7 @@ namespace Vellevia.SharePrint.Services.Util
                                     // a failed write or read does.
                                     Console.WriteLine("当前sp设备读写失败，更换设备");
                                     hidStream.Close();
-                                    devList_LB.Remove(item);
+                                    devList.Remove(item);
                                     break;
                                 }
                             }
@@ -369,19 +369,19 @@ namespace Vellevia.SharePrint.Services.Util
                 }
                 // For example, with devices A (SP, failing) and B, A is removed, B sits at index
                 // 0, becomes the controller and is the only path returned.
-                if (devList_LB != null && devList_LB.Count > 0)
+                if (devList != null && devList.Count > 0)
                 {
                     // The controller is rebuilt only when the first device changed, so an
                     // unchanged first device keeps the same controller object along with its
                     // result and cancel flag.
-                    if (frmLibUsbPrintCrts == null || frmLibUsbPrintCrts.Count<=0 || frmLibUsbPrintCrts[0].DevPath != devList_LB[0].DevicePath)
+                    if (frmHIDPrintCrts == null || frmHIDPrintCrts.Count<=0 || frmHIDPrintCrts[0].DevPath != devList[0].DevicePath)
                     {
-                        frmLibUsbPrintCrts.Clear();
-                        frmHIDPrintCrt frmHIDPrintCrt = new frmHIDPrintCrt(devList_LB[0].DevicePath, devList_LB[0]);
+                        frmHIDPrintCrts.Clear();
+                        frmHIDPrintCrt frmHIDPrintCrt = new frmHIDPrintCrt(devList[0].DevicePath, devList[0]);
 
-                        frmLibUsbPrintCrts.Add(frmHIDPrintCrt);
+                        frmHIDPrintCrts.Add(frmHIDPrintCrt);
                     }
-                    foreach (HidSharp.HidDevice item in devList_LB)
+                    foreach (HidSharp.HidDevice item in devList)
                     {
                         // A repeated path keeps its first device in the dictionary but still
                         // appears twice in the returned list.
@@ -396,8 +396,8 @@ namespace Vellevia.SharePrint.Services.Util
                 {
                     // With nothing found the controller is dropped, so later StopPrint and
                     // GetPrintResult calls find no controller.
-                    if (frmLibUsbPrintCrts != null)
-                        frmLibUsbPrintCrts.Clear();
+                    if (frmHIDPrintCrts != null)
+                        frmHIDPrintCrts.Clear();
                 }
             }
             catch (System.Exception ex)
@@ -421,10 +421,10 @@ namespace Vellevia.SharePrint.Services.Util
             hidDeviceDic = new Dictionary<string, HidDevice>();
             try
             {
-                List<HidSharp.HidDevice> devList_LB = HidUsbCtrlFunc.GetHidDevices();//枚举HID设备
-                if (devList_LB != null && devList_LB.Count > 0)
+                List<HidSharp.HidDevice> devList = HidUsbCtrlFunc.GetHidDevices();//枚举HID设备
+                if (devList != null && devList.Count > 0)
                 {
-                    foreach (HidSharp.HidDevice item in devList_LB)
+                    foreach (HidSharp.HidDevice item in devList)
                     {
                         if (HidUsbCtrlFunc.IsSP(HidUsbCtrlFunc.GetDevType(item.DevicePath)))
                         {
@@ -445,7 +445,7 @@ namespace Vellevia.SharePrint.Services.Util
                                     dataenv[3] = (byte)value;
                                     dataenv[4] = (byte)cmd;
                                     dataenv[5] = 0;
-                                    dataenv[6] = (byte)8;
+                                    dataenv[6] = 8;
                                     dataenv[7] = 0;
                                     int iwt = HidUsbCtrlFunc.BulkWrite(hidStream, dataenv, dataenv.Length, 0);
 
@@ -462,7 +462,7 @@ namespace Vellevia.SharePrint.Services.Util
                                         {
                                             Console.WriteLine("当前sp设备读写失败，更换设备");
                                             hidStream.Close();
-                                            devList_LB.Remove(item);
+                                            devList.Remove(item);
                                             break;
                                         }
                                     }
@@ -470,7 +470,7 @@ namespace Vellevia.SharePrint.Services.Util
                                     {
                                         Console.WriteLine("当前sp设备读写失败，更换设备");
                                         hidStream.Close();
-                                        devList_LB.Remove(item);
+                                        devList.Remove(item);
                                         break;
                                     }
                                 }
@@ -478,16 +478,16 @@ namespace Vellevia.SharePrint.Services.Util
                                 {
                                     Console.WriteLine("当前sp设备读写失败，更换设备");
                                     hidStream.Close();
-                                    devList_LB.Remove(item);
+                                    devList.Remove(item);
                                     break;
                                 }
                             }
                         }
                     }
                 }
-                if (devList_LB != null && devList_LB.Count > 0)
+                if (devList != null && devList.Count > 0)
                 {
-                    foreach (HidSharp.HidDevice item in devList_LB)
+                    foreach (HidSharp.HidDevice item in devList)
                     {
                         if (!hidDeviceDic.ContainsKey(item.DevicePath))
                         {
