@@ -66,9 +66,9 @@ namespace Vellevia.SharePrint.Services.Util
                     if (usbDeviceDic != null && usbDeviceDic.Count > 0 && usbDeviceDic.ContainsKey(devicePath))
                     {
                         frmOEMPrintCrts.Clear();
-                        frmOEMPrintCrt frmUsbPrintCrt = new frmOEMPrintCrt(devicePath);
+                        frmOEMPrintCrt frmOEMPrintCrt = new frmOEMPrintCrt(devicePath);
 
-                        frmOEMPrintCrts.Add(frmUsbPrintCrt);
+                        frmOEMPrintCrts.Add(frmOEMPrintCrt);
                     }
                 }
                 if (!string.IsNullOrWhiteSpace(devicePath))
@@ -81,9 +81,9 @@ namespace Vellevia.SharePrint.Services.Util
                         if (usbDeviceDic != null && usbDeviceDic.Count > 0 && usbDeviceDic.ContainsKey(devicePath))
                         {
                             frmOEMPrintCrts = new List<frmOEMPrintCrt>();
-                            frmOEMPrintCrt frmUsbPrintCrt = new frmOEMPrintCrt(devicePath);
+                            frmOEMPrintCrt frmOEMPrintCrt = new frmOEMPrintCrt(devicePath);
 
-                            frmOEMPrintCrts.Add(frmUsbPrintCrt);
+                            frmOEMPrintCrts.Add(frmOEMPrintCrt);
                         }
                     }
                 }
@@ -91,14 +91,14 @@ namespace Vellevia.SharePrint.Services.Util
                 if (frmOEMPrintCrts != null && frmOEMPrintCrts.Count > 0 && paramter != null && paramter.PrintPages != null && paramter.PrintPages.Count > 0)
                 {
                     CommonHelper.imageExtends = new List<ImageExtend>();
-                    frmOEMPrintCrt frmUsbPrintCrt = frmOEMPrintCrts[0];
-                    if (frmUsbPrintCrt != null && (string.IsNullOrWhiteSpace(devicePath) || frmUsbPrintCrt.DevPath == devicePath))
+                    frmOEMPrintCrt frmOEMPrintCrt = frmOEMPrintCrts[0];
+                    if (frmOEMPrintCrt != null && (string.IsNullOrWhiteSpace(devicePath) || frmOEMPrintCrt.DevPath == devicePath))
                     {
                         // Clears a cancel left by StopPrint so it does not carry into this job.
-                        frmUsbPrintCrt._bCancelled = false;
+                        frmOEMPrintCrt._bCancelled = false;
                         if (string.IsNullOrWhiteSpace(devicePath))//如果打印设备路径为空，则设置为处理请求的USB接口的路径
                         {
-                            devicePath = frmUsbPrintCrt.DevPath;
+                            devicePath = frmOEMPrintCrt.DevPath;
                         }
                         //TP2000打印
                         if (OEMUsbCtrlFunc.IsTP2000(OEMUsbCtrlFunc.GetDevType(devicePath)))
@@ -106,13 +106,13 @@ namespace Vellevia.SharePrint.Services.Util
                             // TP2000 and MP5056 both queue images with null tape widths. Settings
                             // and images come from the controller's DevPath, which is devicePath.
                             List<Image<Rgba32>> lstWhiteAndFillImageList;
-                            SDKPrintSet sdkPrintSet = CommonHelper.GetPrintSetting(paramter, frmUsbPrintCrt.DevPath);
-                            CommonHelper.GetPrintImageListForTP2000(paramter, sdkPrintSet, out lstWhiteAndFillImageList, frmUsbPrintCrt.DevPath);
-                            if (lstWhiteAndFillImageList != null && lstWhiteAndFillImageList.Count > 0 && frmUsbPrintCrt != null)
+                            SDKPrintSet sdkPrintSet = CommonHelper.GetPrintSetting(paramter, frmOEMPrintCrt.DevPath);
+                            CommonHelper.GetPrintImageListForTP2000(paramter, sdkPrintSet, out lstWhiteAndFillImageList, frmOEMPrintCrt.DevPath);
+                            if (lstWhiteAndFillImageList != null && lstWhiteAndFillImageList.Count > 0 && frmOEMPrintCrt != null)
                             {
                                 // True means the images were queued; the outcome is read later
                                 // through GetPrintResult.
-                                frmUsbPrintCrt.AddPrintTask(lstWhiteAndFillImageList, null, sdkPrintSet, paramter);
+                                frmOEMPrintCrt.AddPrintTask(lstWhiteAndFillImageList, null, sdkPrintSet, paramter);
                                 bRst = true;
                             }
                         }
@@ -120,11 +120,11 @@ namespace Vellevia.SharePrint.Services.Util
                         else if (OEMUsbCtrlFunc.IsMP5056(OEMUsbCtrlFunc.GetDevType(devicePath)))
                         {
                             List<Image<Rgba32>> lstWhiteAndFillImageList;
-                            SDKPrintSet sdkPrintSet = CommonHelper.GetPrintSetting(paramter, frmUsbPrintCrt.DevPath);
-                            CommonHelper.GetPrintImageListForMP5056(paramter, sdkPrintSet, out lstWhiteAndFillImageList, frmUsbPrintCrt.DevPath);
-                            if (lstWhiteAndFillImageList != null && lstWhiteAndFillImageList.Count > 0 && frmUsbPrintCrt != null)
+                            SDKPrintSet sdkPrintSet = CommonHelper.GetPrintSetting(paramter, frmOEMPrintCrt.DevPath);
+                            CommonHelper.GetPrintImageListForMP5056(paramter, sdkPrintSet, out lstWhiteAndFillImageList, frmOEMPrintCrt.DevPath);
+                            if (lstWhiteAndFillImageList != null && lstWhiteAndFillImageList.Count > 0 && frmOEMPrintCrt != null)
                             {
-                                frmUsbPrintCrt.AddPrintTask(lstWhiteAndFillImageList, null, sdkPrintSet, paramter);
+                                frmOEMPrintCrt.AddPrintTask(lstWhiteAndFillImageList, null, sdkPrintSet, paramter);
                                 bRst = true;
                             }
                         }
@@ -158,29 +158,29 @@ namespace Vellevia.SharePrint.Services.Util
                     if (usbDeviceDic != null && usbDeviceDic.Count > 0 && usbDeviceDic.ContainsKey(devicePath))
                     {
                         frmOEMPrintCrts.Clear();
-                        frmOEMPrintCrt frmUsbPrintCrt = new frmOEMPrintCrt(devicePath);
-                        frmOEMPrintCrts.Add(frmUsbPrintCrt);
+                        frmOEMPrintCrt frmOEMPrintCrt = new frmOEMPrintCrt(devicePath);
+                        frmOEMPrintCrts.Add(frmOEMPrintCrt);
                     }
                 }
                 if (frmOEMPrintCrts != null && frmOEMPrintCrts.Count > 0)
                 {
-                    frmOEMPrintCrt frmUsbPrintCrt = frmOEMPrintCrts[0];
+                    frmOEMPrintCrt frmOEMPrintCrt = frmOEMPrintCrts[0];
                     // The list has at most one controller, so a different path finds no match here
                     // and the flag goes on the controller at index 0.
-                    if (!string.IsNullOrWhiteSpace(devicePath) && frmUsbPrintCrt.DevPath != devicePath)
+                    if (!string.IsNullOrWhiteSpace(devicePath) && frmOEMPrintCrt.DevPath != devicePath)
                     {
                         foreach (frmOEMPrintCrt item in frmOEMPrintCrts)
                         {
                             if (item.DevPath == devicePath)
                             {
-                                frmUsbPrintCrt = item;
+                                frmOEMPrintCrt = item;
                                 break;
                             }
                         }
                     }
-                    if (frmUsbPrintCrt != null)
+                    if (frmOEMPrintCrt != null)
                     {
-                        frmUsbPrintCrt._bCancelled = true;
+                        frmOEMPrintCrt._bCancelled = true;
                     }
                 }
             }
@@ -204,10 +204,10 @@ namespace Vellevia.SharePrint.Services.Util
             {
                 // devicePath is ignored. An empty list makes the index throw, which is logged, and
                 // null is returned.
-                frmOEMPrintCrt frmUsbPrintCrt = frmOEMPrintCrts[0];
-                if (frmUsbPrintCrt != null)
+                frmOEMPrintCrt frmOEMPrintCrt = frmOEMPrintCrts[0];
+                if (frmOEMPrintCrt != null)
                 {
-                    return frmUsbPrintCrt.printResult;
+                    return frmOEMPrintCrt.printResult;
                 }
             }
             catch (Exception ex)
@@ -244,8 +244,8 @@ namespace Vellevia.SharePrint.Services.Util
                     if (frmOEMPrintCrts.Count <= 0 || frmOEMPrintCrts[0].DevPath != backDevPaths[backDevPaths.Count - 1])
                     {
                         frmOEMPrintCrts.Clear();
-                        frmOEMPrintCrt frmUsbPrintCrt = new frmOEMPrintCrt(item);
-                        frmOEMPrintCrts.Add(frmUsbPrintCrt);
+                        frmOEMPrintCrt frmOEMPrintCrt = new frmOEMPrintCrt(item);
+                        frmOEMPrintCrts.Add(frmOEMPrintCrt);
                     }
                     // The check stops a repeated path from throwing on Add, but the path is still
                     // added to the returned list each time.
